@@ -25,10 +25,10 @@ namespace CalreTor
 
         private DispatcherTimer tClock1;
         /// <summary>
-        /// Slot order matters: 0 control, 1 recipe, 2 parameters. Tab numbers and reply routing
-        /// index this array directly.
+        /// Slot order matters: 0 control, 1 recipe, 2 parameters, 3 SDO, 4 debug. Tab numbers and
+        /// reply routing index this array directly.
         /// </summary>
-        private IPanel[] panel = new IPanel[3];
+        private IPanel[] panel = new IPanel[5];
         private const string PASSWORDUPDATE = "update";
         private const string PASSWORDZEROPOSITION = "zeroposition";
         /// <summary>
@@ -59,6 +59,7 @@ namespace CalreTor
             
            
             panel[0] = pControl; panel[1] = pRecipe; panel[2] = pFwMacroParameter;
+            panel[3] = pSdo; panel[4] = pDebug;
 
 
 
@@ -165,8 +166,8 @@ namespace CalreTor
                             byte sidx = t.u8SubIndex;
                        
 
-                            // Each reply goes to one panel only, the first active one in order 0,
-                            // 1, 2.
+                            // Each reply goes to one panel only, the first active one in order 0
+                            // to 4.
                             if (panel[0].isPanelActive())
                             {
                                 // Replies for index 11267 go to the recipe panel even while the
@@ -184,6 +185,14 @@ namespace CalreTor
                                 if (panel[2].isPanelActive())
                                 
                                     panel[2].AddtoQueue(t);
+
+                                else
+                                if (panel[3].isPanelActive())
+                                    panel[3].AddtoQueue(t);
+
+                                else
+                                if (panel[4].isPanelActive())
+                                    panel[4].AddtoQueue(t);
                         }
                         
 
@@ -336,6 +345,26 @@ namespace CalreTor
             panel[2].EnterPanel();
             // 2 has no PAGE name. It is panel[2]'s index.
             nCurrentTab = 2;
+
+        }
+
+        private void btnSdo_Click(object sender, RoutedEventArgs e)
+        {
+
+            CloseAllActivePanel();
+            panel[3].SetNodeId(pControl.getNodeId());
+            panel[3].EnterPanel();
+            nCurrentTab = 3;
+
+        }
+
+        private void btnDebug_Click(object sender, RoutedEventArgs e)
+        {
+
+            CloseAllActivePanel();
+            panel[4].SetNodeId(pControl.getNodeId());
+            panel[4].EnterPanel();
+            nCurrentTab = 4;
 
         }
 

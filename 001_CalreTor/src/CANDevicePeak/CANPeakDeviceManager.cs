@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.IO;
 using CalreTor.Interface;
-using CalreTor.datatypes;
 
 
 
