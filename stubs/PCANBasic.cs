@@ -144,7 +144,7 @@ namespace Peak.Can.Basic
                 if (!initialized.Contains(Channel))
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 uint id = MessageBuffer.ID;
-                if (id > 0x600 && id < 0x680 && MessageBuffer.DATA != null && MessageBuffer.DATA.Length >= 8)
+                if (id > 0x600 && id < 0x680)
                     AnswerSdo((byte)(id - 0x600), MessageBuffer.DATA);
             }
             return TPCANStatus.PCAN_ERROR_OK;
@@ -164,7 +164,7 @@ namespace Peak.Can.Basic
         public static TPCANStatus GetValue(byte Channel, TPCANParameter Parameter, StringBuilder Buffer, uint BufferLength)
         {
             Buffer.Clear();
-            Buffer.Append(Parameter == TPCANParameter.PCAN_API_VERSION ? "stand-in" : "PCAN-USB stand-in\n");
+            Buffer.Append("PCAN-USB stand-in");
             return TPCANStatus.PCAN_ERROR_OK;
         }
 
@@ -257,10 +257,6 @@ namespace Peak.Can.Basic
                         node.upload = null;
                     }
                     break;
-                case 4: // abort from the client: no answer
-                    node.download = null;
-                    node.upload = null;
-                    return;
                 default:
                     Abort(ref answer, ABORT_BAD_COMMAND);
                     break;

@@ -46,7 +46,7 @@ namespace GripperStub
                         if (b < 0) return;
                         text.Append((char)b);
                     }
-                    // A lone CR is the wake-up byte.
+                    // A lone CR (the wake-up byte) gives no text and is ignored.
                     if (text.ToString() == "0x" + Convert.ToString(nodeId, 16) + " W 0x82000 0x1")
                         binaryMode = true;
                     continue;
