@@ -68,6 +68,7 @@ namespace Peak.Can.Basic
 
         private const uint ABORT_NO_OBJECT = 0x06020000;
         private const uint ABORT_BAD_COMMAND = 0x05040001;
+        private const uint ABORT_LENGTH = 0x06070010;
 
         private static readonly object sync = new object();
         private static readonly HashSet<byte> initialized = new HashSet<byte>();
@@ -80,6 +81,7 @@ namespace Peak.Can.Basic
             public Dictionary<uint, byte[]> objects = new Dictionary<uint, byte[]>();
             public uint transferKey;
             public List<byte> download;
+            public int downloadSize;
             public byte[] upload;
             public int uploadOffset;
         }
@@ -211,6 +213,7 @@ namespace Peak.Can.Basic
                     {
                         node.transferKey = key;
                         node.download = new List<byte>();
+                        node.downloadSize = (command & 0x01) != 0 ? BitConverter.ToInt32(data, 4) : -1;
                     }
                     answer.DATA[0] = 0x60;
                     break;
@@ -220,12 +223,16 @@ namespace Peak.Can.Basic
                     int used = 7 - ((command >> 1) & 7);
                     for (int i = 1; i <= used; i++)
                         node.download.Add(data[i]);
+                    answer.DATA[0] = (byte)(0x20 | toggle);
                     if ((command & 0x01) != 0)
                     {
-                        node.objects[key] = node.download.ToArray();
+                        // The size announced in the initiate frame must match the bytes received.
+                        if (node.downloadSize < 0 || node.downloadSize == node.download.Count)
+                            node.objects[key] = node.download.ToArray();
+                        else
+                            Abort(ref answer, ABORT_LENGTH);
                         node.download = null;
                     }
-                    answer.DATA[0] = (byte)(0x20 | toggle);
                     break;
                 case 2: // initiate upload
                     byte[] stored;

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using CalreTor.Interface;
 using CANDevicePeak;
 using Peak.Can.Basic;
@@ -29,7 +30,7 @@ namespace Gripper.Tests
         private TPCANMsg SendAllAndRead()
         {
             while (panel.GetNumberSendFrame() > 0)
-                device.SendSdo(panel.DeQueueData());
+                Assert.Equal((uint)TPCANStatus.PCAN_ERROR_OK, device.SendSdo(panel.DeQueueData()));
             return device.ReadMessages();
         }
 
@@ -51,6 +52,7 @@ namespace Gripper.Tests
             Assert.Equal(0x607A, reply.wIndex);
             Assert.Equal(-2, BitConverter.ToInt32(reply.DATA, 4));
             Assert.Null(device.ReadMessages().DATA);
+            Assert.Null(panel.DeQueueData().DATA);
         }
 
         [Fact]
@@ -68,6 +70,15 @@ namespace Gripper.Tests
             Assert.Equal(identity, BitConverter.ToUInt64(reply.arrValue, 0));
             Assert.Equal(1, reply.arrValue[7]);
             Assert.Equal(0x43, reply.arrValue[6]);
+
+            // A longer value announces its own size; the bytes go out last array entry first.
+            TPCANMsg name = new TPCANMsg { ID = Node, LEN = 12, DATA = new byte[] { 0x21, 0x08, 0x10, 0, 0, 0, 0, 0 }, arrValue = new byte[100] };
+            Encoding.ASCII.GetBytes("LKJIHGFEDCBA").CopyTo(name.arrValue, 0);
+            Assert.Equal((uint)TPCANStatus.PCAN_ERROR_OK, device.SendSdo(name));
+            panel.ReadSdo(Node, 0x1008, 0);
+            reply = SendAllAndRead();
+            Assert.Equal(11, reply.nNumBytesRead);
+            Assert.Equal("ABCDEFGHIJKL", Encoding.ASCII.GetString(reply.arrValue, 0, 12));
         }
 
         [Fact]

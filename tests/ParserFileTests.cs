@@ -9,8 +9,8 @@ namespace Gripper.Tests
         private const string Xdc =
 @"<?xml version=""1.0"" encoding=""utf-8""?>
 <ISO15745ProfileContainer><ISO15745Profile><ProfileBody><ApplicationLayers><CANopenObjectList>
-  <CANopenObject index=""0x6081"" name=""Profile velocity"" objectType=""7"" dataType=""0x0007"" accessType=""rw"" actualValue=""100""/>
-  <CANopenObject index=""24698"" name=""Target position"" objectType=""7"" dataType=""0x0010"" accessType=""rww"" actualValue=""0""/>
+  <CANopenObject index=""6081"" name=""Profile velocity"" objectType=""7"" dataType=""0x0007"" accessType=""rw"" actualValue=""100""/>
+  <CANopenObject index=""0x607A"" name=""Target position"" objectType=""7"" dataType=""0x0010"" accessType=""rww"" actualValue=""0""/>
   <CANopenObject index=""0x6041"" name=""Statusword"" objectType=""7"" dataType=""0x0006"" accessType=""ro"" actualValue=""0""/>
   <CANopenObject index=""0x2C00"" name=""Gripper"" objectType=""9"" SubNumber=""3"">
     <CANopenSubObject subIndex=""00"" name=""Count"" objectType=""7"" dataType=""0x0005"" accessType=""ro"" actualValue=""2""/>
@@ -20,7 +20,7 @@ namespace Gripper.Tests
 </CANopenObjectList></ApplicationLayers></ProfileBody></ISO15745Profile></ISO15745ProfileContainer>";
 
         [Fact]
-        public void KeepsWritableObjectsWithIndexSubIndexAndType()
+        public void KeepsWritableObjectsWithHexIndexDeclaredSubIndexAndType()
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, Xdc);
@@ -41,7 +41,7 @@ namespace Gripper.Tests
             Assert.Equal(1, parser.GetObjectElement(2).SubIndex);
             ObjectType control = parser.GetObjectElement(3);
             Assert.Equal(0x2C00, control.Index);
-            Assert.Equal(2, control.SubIndex);
+            Assert.Equal(5, control.SubIndex);
             Assert.Equal("Control", control.Name);
         }
     }

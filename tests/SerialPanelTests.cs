@@ -23,6 +23,8 @@ namespace Gripper.Tests
         private readonly string port = "/dev/ttyUSB9" + Interlocked.Increment(ref portNumber);
         private readonly Process gripper;
         private readonly Form1 form;
+        private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer { Interval = 200 };
+        private int dialogsClosed;
 
         static SerialPanelTests()
         {
@@ -38,6 +40,16 @@ namespace Gripper.Tests
                 Thread.Sleep(50);
             form = new Form1();
             form.Show();
+            // Form1's error message boxes are modal: this timer ticks inside their loop and closes them.
+            dialogCloser.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form).ToArray())
+                {
+                    open.Close();
+                    dialogsClosed++;
+                }
+            };
+            dialogCloser.Start();
         }
 
         public void Dispose()
@@ -46,6 +58,7 @@ namespace Gripper.Tests
             // controls are frozen almost all the time.
             if (Find<TextBox>("tb_SerialStatus").Text == "OPEN")
                 typeof(Form1).GetMethod("btn_CloseSerial_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            dialogCloser.Dispose();
             form.Dispose();
             gripper.Kill();
             gripper.WaitForExit();
@@ -118,6 +131,11 @@ namespace Gripper.Tests
             Toggle("cb_Enable", true);
             Assert.True(WaitFor(() => Led("Enable") == Color.Green));
             Assert.Equal(Color.Green, Led("UD_POS"));
+
+            // After a write the port stays the open one: Open stays off, Close on.
+            Assert.True(WaitFor(() => Find<CheckBox>("cb_Enable").Enabled));
+            Assert.False(Find<Button>("btn_OpenSerial").Enabled);
+            Assert.True(Find<Button>("btn_CloseSerial").Enabled);
         }
 
         [Fact]
@@ -129,6 +147,8 @@ namespace Gripper.Tests
             Assert.True(WaitFor(() => Led("Enable") == Color.Green));
             Toggle("cb_Move", true);
             Assert.True(WaitFor(() => Led("MCMP") == Color.Green && Led("HOME") == Color.Green));
+            Assert.True(WaitFor(() => Find<CheckBox>("cb_Move").Enabled));
+            Assert.False(Find<CheckBox>("cb_Jog").Enabled);
             Assert.Equal(Color.White, Led("UD_POS"));
             Toggle("cb_Move", false);
             Assert.True(WaitFor(() => Led("MCMP") == Color.White));
@@ -157,6 +177,10 @@ namespace Gripper.Tests
             Assert.True(WaitFor(() => Find<TextBox>("textBox12").Enabled));
             Find<TextBox>("textBox12").Text = "03";
             Find<TextBox>("textBox11").Text = "02";
+            Find<TextBox>("textBox9").Text = "G1";
+            Click("btn_WriteParams");
+            Assert.True(WaitFor(() => Find<Label>("lb_WriteCommandRegister").BackColor == Color.Red));
+
             Find<TextBox>("textBox9").Text = "E1";
             Click("btn_WriteParams");
 
@@ -173,8 +197,10 @@ namespace Gripper.Tests
             Assert.True(WaitFor(() => Log().Length == 0));
 
             Click("btn_ReadParams");
-            Assert.True(WaitFor(() => Log().Any(line => line.StartsWith("Msg Rcv -> 20 2B 0D 00 00 20 2C 00 24 00 00 00 08 80"))));
-            Assert.Contains(Log(), line => line.StartsWith("Msg Send -> 20 2B 0D 00 00 20 2C 00 24 00 00 00 00"));
+            // The exchange runs on the polling thread, so an exchange already under way at Clear may
+            // leave its reply line alone; the asked-for read logs request and reply.
+            Assert.True(WaitFor(() => Log().Any(line => line.StartsWith("Msg Send -> 20 2B 0D 00 00 20 2C 00 24 00 00 00 00"))
+                && Log().Any(line => line.StartsWith("Msg Rcv -> 20 2B 0D 00 00 20 2C 00 24 00 00 00 08 80"))));
 
             Click("btn_CloseSerial");
             Assert.Equal("CLOSE", Find<TextBox>("tb_SerialStatus").Text);
@@ -193,6 +219,20 @@ namespace Gripper.Tests
         }
 
         [Fact]
+        public void OpenWithBadNodeNumberReportsAndStaysClosed()
+        {
+            Find<TextBox>("tb_NodeNumber").Text = "x1";
+            Find<ComboBox>("cbCOM").SelectedItem = port;
+            Find<Button>("btn_OpenSerial").PerformClick();
+
+            Assert.True(WaitFor(() => dialogsClosed > 0));
+            Assert.Equal("CLOSE", Find<TextBox>("tb_SerialStatus").Text);
+            Assert.True(Find<Button>("btn_OpenSerial").Enabled);
+            Assert.False(Find<Button>("btn_CloseSerial").Enabled);
+            Assert.True(Find<TextBox>("tb_NodeNumber").Enabled);
+        }
+
+        [Fact]
         public void NodeThatDoesNotAnswerLeavesEveryLedWhite()
         {
             Find<TextBox>("tb_NodeNumber").Text = "5";
@@ -200,7 +240,17 @@ namespace Gripper.Tests
             Find<Button>("btn_OpenSerial").PerformClick();
 
             Assert.True(WaitFor(() => Log().Any(line => line.StartsWith("Msg Send -> 05 2B 0D 00"))));
-            WaitFor(() => false, 2000);
+            // The 500 ms read timeouts run off the UI thread: the window never stalls that long.
+            Stopwatch watch = Stopwatch.StartNew();
+            long longestStall = 0;
+            while (watch.ElapsedMilliseconds < 2000)
+            {
+                long before = watch.ElapsedMilliseconds;
+                Application.DoEvents();
+                longestStall = Math.Max(longestStall, watch.ElapsedMilliseconds - before);
+                Thread.Sleep(20);
+            }
+            Assert.InRange(longestStall, 0, 400);
             Assert.DoesNotContain(Log(), line => line.StartsWith("Msg Rcv"));
             Assert.All(Leds, name => Assert.Equal(Color.White, Led(name)));
         }

@@ -440,13 +440,12 @@ namespace CalreTor
 
 
                     // StreamWriter creates or overwrites the chosen file. Only IOException is
-                    // caught and shown.
-                    TextWriter tw = new StreamWriter(saveFileDialog.FileName);
-
-                    tw.WriteLine(pControl.getReport());
-                    tw.Flush();
-                    tw.Close();
-                    tw = null;
+                    // caught and shown; using closes the file on that path too.
+                    using (TextWriter tw = new StreamWriter(saveFileDialog.FileName))
+                    {
+                        tw.WriteLine(pControl.getReport());
+                        tw.Flush();
+                    }
                    
 
                     

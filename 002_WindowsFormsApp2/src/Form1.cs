@@ -21,6 +21,7 @@ namespace WindowsFormsApp2
         private int blink_count_max = 3;
         private bool expertMode;
         private bool writeData = false;
+        private bool writeDataSent = false; // a write went out and no reply has been read since
         private bool plotReadData = false;
         private bool plotWrittenData = true;
         private string timestamp;
@@ -86,8 +87,12 @@ namespace WindowsFormsApp2
                         plotWrittenData = false;
                         writeData = true;
                     }
-                    if (writeData == true)
+                    // A command set while this write is under way sets writeData again and goes out
+                    // in the next cycle. A write with no reply read after it is sent again.
+                    if (writeData == true || writeDataSent == true)
                     {
+                        writeData = false;
+                        writeDataSent = true;
                         WriteParameters(NodeId, Index, expertMode, pacchettoNew);
                         // This assigns the reference, not a copy. From here on pacchettoOld and
                         // pacchettoNew are the same array, so the toggle handlers that read
@@ -204,23 +209,23 @@ namespace WindowsFormsApp2
         // Method to update the ON/OFF of LEDs of the RGC GUI
         public void CheckGripperStatus()
         {
-            // The read is queued to the UI thread. The serial transfer and its 100 ms wait
-            // therefore run on the UI thread, and exceptions from it are caught here, not by the
-            // catches in taskRW.
-            this.BeginInvoke(new Action(() =>
+            // The serial transfer and its 100 ms wait run on the calling worker thread, so the
+            // window stays responsive; ReadParameter and UpdateUI hand their display work to the
+            // UI thread. Exceptions are caught here, not by the catches in taskRW.
+            try
             {
-                try
-                {
-                    byte[] ParametersRead = new byte[32];
-                    ParametersRead = ReadParameter(NodeId, Index);
-                    UpdateUI(ParametersRead);
-                }
-                catch
+                byte[] ParametersRead = new byte[32];
+                ParametersRead = ReadParameter(NodeId, Index);
+                UpdateUI(ParametersRead);
+            }
+            catch
+            {
+                this.BeginInvoke(new Action(() =>
                 {
                     timestamp = DateTime.Now.ToString();
                     listBox1.Items.Add("[" + timestamp + "] Error: failing to update parameters!");
-                }
-            }));
+                }));
+            }
         }
 
         // Method to update the ON/OFF of LEDs of the RGC GUI
@@ -473,16 +478,14 @@ namespace WindowsFormsApp2
                         btn_CloseSerial.Enabled = true;
                         tb_NodeNumber.Enabled = false;
 
-                        // Convert.ToByte throws for text that is not a number from 0 to 255. That
-                        // happens before the try below, so the buttons stay in their open-state
-                        // settings.
-                        NodeId = Convert.ToByte(tb_NodeNumber.Text);
-
                         //Apertura della porta seriale
                         timestamp = DateTime.Now.ToString() ;
                         listBox1.Items.Add("[" + timestamp + "] Opening serial port...");
                         try
                         {
+                            // Convert.ToByte throws for text that is not a number from 0 to 255.
+                            // The catch below then puts the buttons back, and no port is opened.
+                            NodeId = Convert.ToByte(tb_NodeNumber.Text);
                             Serial1.Open();
                             // Stale bytes in both buffers are discarded so the first reply read
                             // lines up with the first request.
@@ -718,8 +721,11 @@ namespace WindowsFormsApp2
                 Pacchetto_Writing[18] = 0x55;
 
                 // The request and the reply are logged only while a write is pending or a manual
-                // read was asked for. Routine polling every cycle stays out of the log.
-                if(writeData == true || plotReadData == true)
+                // read was asked for. Routine polling every cycle stays out of the log. The choice
+                // is made once, so a read asked for during this exchange is logged whole next time.
+                bool readAsked = plotReadData;
+                bool logExchange = writeDataSent == true || readAsked == true;
+                if(logExchange)
                 {
                     timestamp = DateTime.Now.ToString();
                     this.BeginInvoke(new Action(() =>
@@ -733,7 +739,7 @@ namespace WindowsFormsApp2
                 {
                     msgCmd_Send = msgCmd_Send + Pacchetto_Writing[i].ToString("X2") + " ";
                 }
-                if (writeData == true || plotReadData == true)
+                if (logExchange)
                 {
                     this.BeginInvoke(new Action(() =>
                     {
@@ -756,7 +762,7 @@ namespace WindowsFormsApp2
                 {
                     msgCmd_Rec = msgCmd_Rec + Pacchetto_Reading[i].ToString("X2") + " ";
                 }
-                if (writeData == true || plotReadData == true)
+                if (logExchange)
                 {
                     this.BeginInvoke(new Action(() =>
                     {
@@ -767,13 +773,13 @@ namespace WindowsFormsApp2
                     }));
                     // Both flags are cleared only after a reply was read and logged. The next poll
                     // is then silent again, and a pending write counts as handled.
-                    if(plotReadData == true)
+                    if(readAsked == true)
                     {
                         plotReadData = false;
                     }
-                    if(writeData == true)
+                    if(writeDataSent == true)
                     {
-                        writeData = false;
+                        writeDataSent = false;
                     }
                 }
 
@@ -868,13 +874,19 @@ namespace WindowsFormsApp2
                 if (expertMode)
                 {
                     // Expert mode takes the four bytes from the hex text boxes, with textBox12 as
-                    // Byte0. These conversions run before the try block below, so an empty or
-                    // non-hex entry throws out of this UI-thread action rather than turning the
-                    // lamp red.
-                    mainData1 = Convert.ToByte(textBox12.Text, 16);
-                    mainData2 = Convert.ToByte(textBox11.Text, 16);
-                    mainData3 = Convert.ToByte(textBox10.Text, 16);
-                    mainData4 = Convert.ToByte(textBox9.Text, 16);
+                    // Byte0. An empty or non-hex entry turns the write lamp red and sends nothing.
+                    try
+                    {
+                        mainData1 = Convert.ToByte(textBox12.Text, 16);
+                        mainData2 = Convert.ToByte(textBox11.Text, 16);
+                        mainData3 = Convert.ToByte(textBox10.Text, 16);
+                        mainData4 = Convert.ToByte(textBox9.Text, 16);
+                    }
+                    catch (Exception)
+                    {
+                        blinkRedWrite();
+                        return;
+                    }
                     msg_SpecificMsg = GenericMsg;
                 }
                 else//scrittura per pacchetto versione release
@@ -1022,8 +1034,8 @@ namespace WindowsFormsApp2
         {
             if (Serial1.IsOpen == true)
             {
-                // The flag ends the loop at its next check. The suspend call below also halts the
-                // thread where it is, before the port is closed.
+                // The flag ends the loop at its next check, and ThreadSafeStop waits for the thread
+                // to end before the port is closed.
                 stopIsPressed = true;
                 stopCiclo stop = new stopCiclo(ThreadSafeStop);
                 this.Invoke(stop);
@@ -1059,10 +1071,11 @@ namespace WindowsFormsApp2
             }
             try
             {                
-                this.ThreadExecution.Suspend();
+                this.ThreadExecution.Join();
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                DisplayError(err);
             }
         }
 
@@ -1676,21 +1689,23 @@ namespace WindowsFormsApp2
                 }
                 else
                 {
+                    // Each control goes back to the state that the port, expert mode and the JOG
+                    // modes (6 and 7) give it.
                     cbCOM.Enabled = true;
-                    btn_OpenSerial.Enabled = true;
-                    btn_CloseSerial.Enabled = true;
+                    btn_OpenSerial.Enabled = !Serial1.IsOpen;
+                    btn_CloseSerial.Enabled = Serial1.IsOpen;
                     btn_ReadParams.Enabled = true;
                     btn_Clear.Enabled = true;
-                    cb_Recipe.Enabled = true;
-                    cb_Mode.Enabled = true;
-                    cb_Enable.Enabled = true;
-                    cb_Move.Enabled = true;
-                    cb_Stop.Enabled = true;
-                    cb_Jog.Enabled = true;
+                    cb_Recipe.Enabled = !expertMode;
+                    cb_Mode.Enabled = !expertMode;
+                    cb_Enable.Enabled = !expertMode;
+                    cb_Move.Enabled = !expertMode && cb_Mode.SelectedIndex < 6;
+                    cb_Stop.Enabled = !expertMode && cb_Mode.SelectedIndex < 6;
+                    cb_Jog.Enabled = !expertMode && (cb_Mode.SelectedIndex < 0 || cb_Mode.SelectedIndex >= 6);
                     cb_Emergency.Enabled = true;
                     cb_Reset.Enabled = true;
                     cb_ExpertMode.Enabled = true;
-                    btn_WriteParams.Enabled = true;
+                    btn_WriteParams.Enabled = expertMode;
                 }
             }));
         }

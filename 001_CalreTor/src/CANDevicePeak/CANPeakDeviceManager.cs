@@ -289,8 +289,8 @@ namespace CANDevicePeak
             FileLogDebug = new StreamWriter(filename);
             uint iBitrateFD = 1;
             
-            // Enables bus-off auto reset on m_PcanHandle. That field is still 0 at this point,
-            // because no channel has been chosen yet.
+            // m_PcanHandle is still 0 here, because no channel has been chosen yet. Initialize
+            // enables bus-off auto reset again on the channel it opens.
             var result = PCANBasic.SetValue(m_PcanHandle, TPCANParameter.PCAN_BUSOFF_AUTORESET, ref iBitrateFD, sizeof(uint));
           
 
@@ -475,6 +475,8 @@ namespace CANDevicePeak
                     if (stsResult == TPCANStatus.PCAN_ERROR_OK)
                     {
                         m_PcanHandle = (byte)i;
+                        uint iAutoReset = 1;
+                        PCANBasic.SetValue(m_PcanHandle, TPCANParameter.PCAN_BUSOFF_AUTORESET, ref iAutoReset, sizeof(uint));
                         bIsRunning = true;
                         return stsResult;
                     }
@@ -647,7 +649,12 @@ namespace CANDevicePeak
                     case 2:
                         {
                             //Read buffer message
-                            stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            // Frames that are not this node's SDO reply (COB-ID 0x580 + node), such as
+                            // another node's heartbeat or a PDO, are skipped. States 5 and 8 do the same.
+                            do
+                            {
+                                stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            } while (stsResult == TPCANStatus.PCAN_ERROR_OK && msdRead.ID != COBID - 0x80);
                             if (stsResult == TPCANStatus.PCAN_ERROR_OK)
                             {
                                 // A reply whose first byte is 0x80 (SDO abort) is not processed.
@@ -694,7 +701,9 @@ namespace CANDevicePeak
                                     // segmented download initiate (0x21), so data segments follow,
                                     // starting in state 6 with toggle clear. This block runs after
                                     // the 0x40 check above; since 0x60 also matches 0x40, both
-                                    // branches can set iState on the same reply.
+                                    // branches can set iState on the same reply. For an expedited
+                                    // download (LENGTH 1-4) the response confirms the write and
+                                    // ends the transfer.
                                     if (bDownloadResponse && LENGTH >= 8)
                                     {
                                         nTemp = LENGTH;
@@ -702,6 +711,8 @@ namespace CANDevicePeak
                                         bEnd = false;
                                         iState = 6;
                                     }
+                                    else if (bDownloadResponse)
+                                        iState = 1000;
                                 }
                                 else
                                 {
@@ -767,7 +778,10 @@ namespace CANDevicePeak
                             // alternates between 0x60 and 0x70. State 8 does the same for download
                             // segments.
                             Toggle = !Toggle;
-                            stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            do
+                            {
+                                stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            } while (stsResult == TPCANStatus.PCAN_ERROR_OK && msdRead.ID != COBID - 0x80);
                             if (stsResult == TPCANStatus.PCAN_ERROR_OK)
                             {
                                 if (msdRead.DATA[0] != 0x80)
@@ -921,7 +935,10 @@ namespace CANDevicePeak
                         {
                             Toggle = !Toggle;
 
-                            stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            do
+                            {
+                                stsResult = PCANBasic.Read(m_PcanHandle, out msdRead, out Timestamp);
+                            } while (stsResult == TPCANStatus.PCAN_ERROR_OK && msdRead.ID != COBID - 0x80);
                             if (stsResult == TPCANStatus.PCAN_ERROR_OK)
                             {
                                 if (msdRead.DATA[0] != 0x80)
@@ -1129,8 +1146,9 @@ namespace CANDevicePeak
              }
              else if (msg.LEN >= 8)
              {
+                 // 0x21 announces the total size in bytes 4-7, here msg.LEN.
                  downloadValues[0] = System.Convert.ToByte(0x21);
-                 downloadValues[4] = 8;
+                 downloadValues[4] = msg.LEN;
                  downloadValues[5] = 0;
                  downloadValues[6] = 0;
                  downloadValues[7] = 0;

@@ -130,7 +130,7 @@ namespace CalreTor.HelperFunction
                            //Hexadecimal
                            Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
                        else
-                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText);
+                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
                        //SubIndex
                        Ober.SubIndex = 0;
                        //Name
@@ -141,9 +141,9 @@ namespace CalreTor.HelperFunction
 
                        // objectType is parsed as decimal and is required here, while sub-objects
                        // treat it as optional. dataType is always parsed as hex: "0x0007" gives 7,
-                       // and a missing dataType leaves 0. An index with the "0x" prefix is hex, so
-                       // "0x6040" gives 24640; without the prefix, "24640" gives the same. Values
-                       // above 0xFFFF throw OverflowException.
+                       // and a missing dataType leaves 0. The index is hex with or without the "0x"
+                       // prefix, so "0x6040" and "6040" both give 24640. Values above 0xFFFF throw
+                       // OverflowException.
                        Ober.StructType = Convert.ToByte(Xn.Attributes["objectType"].InnerText);
                        Ober.ActualValue = Xn.Attributes["actualValue"].InnerText;
 
@@ -152,9 +152,9 @@ namespace CalreTor.HelperFunction
                    else
                    {
                        XmlNodeList Xn_SubObj = Xn.SelectNodes("CANopenSubObject");
-                       // SubIndex is the child's position j, not an attribute. Skipped read-only
-                       // children still use up their position. More than 256 children overflow
-                       // Convert.ToByte.
+                       // SubIndex is the child's subIndex attribute, read as hex ("0A" gives 10),
+                       // so gaps and listing order do not matter. A missing subIndex throws and
+                       // ends the parse with 0x8001.
                        for (int j = 0; j < Xn_SubObj.Count; ++j)
                        {
                            XmlNode Xn_Sub = Xn_SubObj[j];
@@ -174,10 +174,10 @@ namespace CalreTor.HelperFunction
                                //Hexadecimal
                                Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
                            else
-                               Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText);
+                               Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
 
                            //SubIndex
-                           Ober.SubIndex = Convert.ToByte(j);
+                           Ober.SubIndex = Convert.ToByte(Xn_Sub.Attributes["subIndex"].InnerText, 16);
 
                            //Name
                            Ober.Name = Xn_Sub.Attributes["name"].InnerText;

@@ -29,7 +29,7 @@ namespace CalreTor.Interface
         [DllImport("CANbootloaderLib.dll", EntryPoint = "cblCloseCANInterface", CallingConvention = CallingConvention.Cdecl)]
         public static extern int cblCloseCANInterface(int iCANInterfaceHandle);
 
-        [DllImport("CANbootloaderLib.dll", EntryPoint = "cblGetCANInterfaceStatus")]
+        [DllImport("CANbootloaderLib.dll", EntryPoint = "cblGetCANInterfaceStatus", CallingConvention = CallingConvention.Cdecl)]
         public static extern int cblGetCANInterfaceStatus(int iCANInterfaceHandle);
 
         /// <summary>

@@ -363,7 +363,8 @@ namespace CalreTor.Interface
             {
                 if (queueSendReq.nCount() > 0) return queueSendReq.DeToQueue();
             }
-            return (TPCANMsg)frame;
+            // An empty queue gives an empty frame (DATA null).
+            return frame.GetValueOrDefault();
         }
         public Int32 GetNumberSendFrame()
         {

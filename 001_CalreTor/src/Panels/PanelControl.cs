@@ -466,8 +466,7 @@ namespace CalreTor.Panels
 
         /// <summary>
         /// Builds a recipe from the text fields and hands it to the recipe store at the selected
-        /// slot. The store call runs even after the format message is shown, using whatever fields
-        /// were parsed before the exception.
+        /// slot. When a field does not parse, the format message is shown and nothing is stored.
         /// </summary>
         private void btCopyDbase_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -498,6 +497,7 @@ namespace CalreTor.Panels
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("Format Value is Not Correct!!");
+                return;
             }
             // pPanelRecipe is null until SetPanelRecipe is called.
             pPanelRecipe.CopyToDbaseRAMRecipe(cmbRecipeId.SelectedIndex, rc);
@@ -2300,7 +2300,7 @@ namespace CalreTor.Panels
         {
             lock (msg.lockObj)
             {
-                for (int i = 0; i < msg.queueRcvReq.nCount(); i++)
+                for (int i = msg.queueRcvReq.nCount(); i > 0; i--)
                 {
                     CheckFrameUsb(msg.queueRcvReq.DeToQueue());
                 }
@@ -2358,8 +2358,6 @@ namespace CalreTor.Panels
 
         public void FunctionRaisesEvent(ushort nCode)
         {
-            // Any code passed in is replaced with 0, so listeners always receive 0.
-            nCode = 0x0;
             StatusUpdated?.Invoke(this, nCode);
         }
         public void ExitPanel()

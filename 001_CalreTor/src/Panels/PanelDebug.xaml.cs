@@ -68,7 +68,7 @@ namespace CalreTor.Panels
             msg.WriteSdoByte(NodeId, IX, SUBIX, PosVal);
             msg.WriteSdoByte(NodeId, 0x2C03, 0x04, PosVal);//в эту область мы пишем позицию ротатора
 
-            msg.ReadSdo(32, 0x2C03, 0x05);
+            msg.ReadSdo(NodeId, 0x2C03, 0x05);
 
         }
 
@@ -80,7 +80,7 @@ namespace CalreTor.Panels
         {
             Byte Value = Byte.Parse(txtRecIndex.Text);
             msg.WriteSdoByte(NodeId, 0x2C03, 0x04, Value);
-            msg.ReadSdo(32, 0x2C03, 0x05);
+            msg.ReadSdo(NodeId, 0x2C03, 0x05);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace CalreTor.Panels
             msg.WriteSdoByte(NodeId, IX, SUBIX, PosVal);
             msg.WriteSdoByte(NodeId, 0x2C03, 0x04, PosVal);
 
-            msg.ReadSdo(32, 0x2C03, 0x05);
+            msg.ReadSdo(NodeId, 0x2C03, 0x05);
         }
 
         private void EnableTimer()
@@ -184,9 +184,8 @@ namespace CalreTor.Panels
             // the same lock.
             lock (msg.lockObj)
             {
-                // nCount() is re-evaluated each pass while DeToQueue shrinks the queue, so one
-                // call may log only part of the queued frames; the rest wait for the next call.
-                for (int i = 0; i < msg.queueRcvReq.nCount(); i++)
+                // The count is taken once, so every frame queued at the start is logged.
+                for (int i = msg.queueRcvReq.nCount(); i > 0; i--)
                 {
                     CheckFrameUsb(msg.queueRcvReq.DeToQueue()); //чтвтаем по одному пакету
                 }
@@ -236,7 +235,6 @@ namespace CalreTor.Panels
 
         public void FunctionRaisesEvent(UInt16 nCode)
         {
-            nCode = 00;
             StatusUpdated?.Invoke(this, nCode);
         }
 

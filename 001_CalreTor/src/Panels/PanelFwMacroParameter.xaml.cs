@@ -338,7 +338,12 @@ namespace CalreTor.Panels
                     }
                     else
                     {
+                        iResult = FwData.cblCloseCANInterface(iCANHandle);
+                        pDeviceManager.Initialize();
+                        prbFwVersion.Value = 0;
                         MessageBox.Show(msgErrorCheckSumDifferent, " ", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        FunctionRaisesEvent(0);
+                        return;
                     }
 
                     prbFwVersion.Value = 1000;
@@ -503,12 +508,13 @@ namespace CalreTor.Panels
             // This counts every line after the header except those starting with "//". For
             // example, a header followed by 100 lines, 10 of them comments, gives 90.
             nMsgCounter = 0;
+            System.IO.StreamReader file = null;
             try
             {
                 String line;
-                System.IO.StreamReader file = new System.IO.StreamReader(lbSwFilePath.ToolTip.ToString());
+                file = new System.IO.StreamReader(lbSwFilePath.ToolTip.ToString());
                 // On an empty file ReadLine returns null and StartsWith throws. The catch below
-                // then shows the exception text, and nMsgCounter stays 0.
+                // then closes the file and shows the exception text, and nMsgCounter stays 0.
                 line = file.ReadLine();
                 if (!line.StartsWith("[Composer"))
                 {
@@ -532,6 +538,7 @@ namespace CalreTor.Panels
             }
             catch (Exception ex)
             {
+                if (file != null) file.Close();
                 MessageBox.Show(ex.ToString());
             }
         }
@@ -549,9 +556,10 @@ namespace CalreTor.Panels
 
 
             string line;
+            System.IO.StreamReader file = null;
             try
             {
-                System.IO.StreamReader file = new System.IO.StreamReader(lbSwFilePath.ToolTip.ToString());
+                file = new System.IO.StreamReader(lbSwFilePath.ToolTip.ToString());
                 // The first line must start with "[Composer". Otherwise status goes back to Idle
                 // and nothing further is sent.
                 line = file.ReadLine();
@@ -639,8 +647,9 @@ namespace CalreTor.Panels
             }
             catch (Exception ee)
             {
-                // Any read or parse error lands here and returns the status to Idle. Writes sent
-                // before the error have already reached the node.
+                // Any read or parse error lands here, closes the file and returns the status to
+                // Idle. Writes sent before the error have already reached the node.
+                if (file != null) file.Close();
                 FunctionRaisesEvent(0);
                 MessageBox.Show(ee.ToString());
             }
@@ -652,89 +661,100 @@ namespace CalreTor.Panels
             FunctionRaisesEvent(1);
             // Objects come from the list parsed when the file was selected, not from a fresh read
             // of the file. Null entries are skipped and do not advance the bar.
-            for (int ii = 0; ii < ps.GetNumObjectDbase(); ii++)
+            try
             {
-                ObjectType obj = (ObjectType)ps.GetObjectElement(ii);
-                if (obj != null)
+                for (int ii = 0; ii < ps.GetNumObjectDbase(); ii++)
                 {
+                    ObjectType obj = (ObjectType)ps.GetObjectElement(ii);
+                    if (obj != null)
+                    {
                     
-                    // The DataType codes map to the SDO writes as follows: 1 and 2 are signed
-                    // 8-bit, 3 is 16-bit, 4 is 32-bit, 21 is signed 64-bit, 5/6/7/27 are unsigned
-                    // 8/16/32/64-bit, and 9 is an array or string. An unknown code shows a
-                    // message, but the bar still advances.
-                    if (obj.DataType == 2 || obj.DataType==1)
-                    {
-                        SByte data;
-                        // With base 16, Convert accepts the 0x prefix and reads the bits as two's
-                        // complement, so "0xFF" gives -1. A decimal value outside -128..127 throws
-                        // OverflowException.
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToSByte(obj.ActualValue, 16);
-                        else data = Convert.ToSByte(obj.ActualValue);
-                        msg.WriteSdoSByte(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 3)
-                    {
-                        Int16 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt16(obj.ActualValue, 16);
-                        else data = Convert.ToInt16(obj.ActualValue);
-                        msg.WriteSdoInt16(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 4)
-                    {
-                        Int32 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt32(obj.ActualValue, 16);
-                        else data = Convert.ToInt32(obj.ActualValue);
-                        msg.WriteSdoInt32(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 21)
-                    {
-                        Int64 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt64(obj.ActualValue, 16);
-                        else data = Convert.ToInt64(obj.ActualValue);
+                        // The DataType codes map to the SDO writes as follows: 1 and 2 are signed
+                        // 8-bit, 3 is 16-bit, 4 is 32-bit, 21 is signed 64-bit, 5/6/7/27 are unsigned
+                        // 8/16/32/64-bit, and 9 is an array or string. An unknown code shows a
+                        // message, but the bar still advances.
+                        if (obj.DataType == 2 || obj.DataType==1)
+                        {
+                            SByte data;
+                            // With base 16, Convert accepts the 0x prefix and reads the bits as two's
+                            // complement, so "0xFF" gives -1. A decimal value outside -128..127 throws
+                            // OverflowException, which the catch below reports.
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToSByte(obj.ActualValue, 16);
+                            else data = Convert.ToSByte(obj.ActualValue);
+                            msg.WriteSdoSByte(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 3)
+                        {
+                            Int16 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt16(obj.ActualValue, 16);
+                            else data = Convert.ToInt16(obj.ActualValue);
+                            msg.WriteSdoInt16(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 4)
+                        {
+                            Int32 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt32(obj.ActualValue, 16);
+                            else data = Convert.ToInt32(obj.ActualValue);
+                            msg.WriteSdoInt32(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 21)
+                        {
+                            Int64 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToInt64(obj.ActualValue, 16);
+                            else data = Convert.ToInt64(obj.ActualValue);
 
-                        msg.WriteSdoInt64(NodeId, obj.Index, obj.SubIndex, 10, data);
+                            msg.WriteSdoInt64(NodeId, obj.Index, obj.SubIndex, 10, data);
+                        }
+                        else if (obj.DataType == 5)
+                        {
+                            Byte data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToByte(obj.ActualValue, 16);
+                            else data = Convert.ToByte(obj.ActualValue);
+                            msg.WriteSdoByte(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 6)
+                        {
+                            UInt16 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt16(obj.ActualValue, 16);
+                            else data = Convert.ToUInt16(obj.ActualValue);
+                            msg.WriteSdoWord(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 7)
+                        {
+                            UInt32 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt32(obj.ActualValue, 16);
+                            else data = Convert.ToUInt32(obj.ActualValue);
+                            msg.WriteSdoDWord(NodeId, obj.Index, obj.SubIndex, data);
+                        }
+                        else if (obj.DataType == 27)
+                        {
+                            UInt64 data;
+                            if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt64(obj.ActualValue, 16);
+                            else data = Convert.ToUInt64(obj.ActualValue);
+                            msg.WriteSdoUInt64(NodeId, obj.Index, obj.SubIndex, 10, data);
+                        }
+                        else if (obj.DataType == 9)
+                        {
+                            msg.WriteSdoArrData(NodeId, obj.Index, obj.SubIndex, 10, obj.ActualValue);
+                        }
+                        else
+                        {
+                            MessageBox.Show(msgNoDataTypeFound, " ", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        }
+                        prbParamVersion.Value ++;
+                        // The short delay between writes yields to the UI thread, so the bar repaints
+                        // and the node gets time between requests.
+                        await Task.Delay(10);
                     }
-                    else if (obj.DataType == 5)
-                    {
-                        Byte data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToByte(obj.ActualValue, 16);
-                        else data = Convert.ToByte(obj.ActualValue);
-                        msg.WriteSdoByte(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 6)
-                    {
-                        UInt16 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt16(obj.ActualValue, 16);
-                        else data = Convert.ToUInt16(obj.ActualValue);
-                        msg.WriteSdoWord(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 7)
-                    {
-                        UInt32 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt32(obj.ActualValue, 16);
-                        else data = Convert.ToUInt32(obj.ActualValue);
-                        msg.WriteSdoDWord(NodeId, obj.Index, obj.SubIndex, data);
-                    }
-                    else if (obj.DataType == 27)
-                    {
-                        UInt64 data;
-                        if (obj.ActualValue.StartsWith("0x")) data = Convert.ToUInt64(obj.ActualValue, 16);
-                        else data = Convert.ToUInt64(obj.ActualValue);
-                        msg.WriteSdoUInt64(NodeId, obj.Index, obj.SubIndex, 10, data);
-                    }
-                    else if (obj.DataType == 9)
-                    {
-                        msg.WriteSdoArrData(NodeId, obj.Index, obj.SubIndex, 10, obj.ActualValue);
-                    }
-                    else
-                    {
-                        MessageBox.Show(msgNoDataTypeFound, " ", MessageBoxButton.OK, MessageBoxImage.Hand);
-                    }
-                    prbParamVersion.Value ++;
-                    // The short delay between writes yields to the UI thread, so the bar repaints
-                    // and the node gets time between requests.
-                    await Task.Delay(10);
                 }
+            }
+            catch (Exception ee) when (ee is FormatException || ee is OverflowException)
+            {
+                // A value that does not fit its data type ends the download before the save.
+                prbParamVersion.Value = 0;
+                FunctionRaisesEvent(0);
+                MessageBox.Show(ee.ToString());
+                return;
             }
             // These writes run after the whole list has been sent, and before the save, so the
             // save stores these values too.
@@ -793,7 +813,7 @@ namespace CalreTor.Panels
             // without interleaving with frames being added.
             lock (msg.lockObj)
             {
-                for (int ii = 0; ii < msg.queueRcvReq.nCount(); ii++)
+                for (int ii = msg.queueRcvReq.nCount(); ii > 0; ii--)
                 {
                     CheckFrameUsb(msg.queueRcvReq.DeToQueue());
                 }

@@ -32,6 +32,11 @@ namespace CalreTor.Panels
         private ushort nGlobalIndex = 0;
         private ushort nGlobalCntSndParam = 0;
         private ushort nGlobalCntRcvParam = 0;
+        /// <summary>
+        /// Ticks spent waiting for a reply after the send queue emptied. Twenty ticks (1 s) without
+        /// the reply count as a lost reply, and the same row is requested again.
+        /// </summary>
+        private ushort nWaitTicks = 0;
         readonly Object sync = new object();
 
         BaseProtocol msg = new BaseProtocol();
@@ -155,13 +160,15 @@ namespace CalreTor.Panels
         /// <summary>
         /// This runs on each timer tick. It is a stop-and-wait handshake: a new request goes out
         /// only once the reply to the previous one has raised nGlobalCntRcvParam to match the sent
-        /// count. A slow drive therefore just causes skipped ticks, never overlapping requests.
+        /// count. A slow drive therefore just causes skipped ticks, never overlapping requests; a
+        /// reply still missing 1 s after the request went out is asked for again.
         /// </summary>
         private void ReadParameters()
         {
             // solo se ho letto tutti i parametri invio nuova richiesta
-            if (nGlobalCntRcvParam == nGlobalCntSndParam)
+            if (nGlobalCntRcvParam == nGlobalCntSndParam && nGlobalCntSndParam < recipes.Count)
             {
+                nWaitTicks = 0;
 
                 ReadParameter(recipes[(int)nGlobalCntSndParam].nIdx);
                 // The reply handler matches incoming data against nGlobalIndex, so it must name
@@ -180,9 +187,15 @@ namespace CalreTor.Panels
 
 
             }
+            else if (msg.GetNumberSendFrame() == 0 && nGlobalCntRcvParam < nGlobalCntSndParam && ++nWaitTicks > 20)
+            {
+                // The request went out but its reply never came: ask for the same row again.
+                nWaitTicks = 0;
+                ReadParameter(recipes[nGlobalCntSndParam - 1].nIdx);
+            }
 
-            // This block runs once every row has been requested.
-            if (nGlobalCntSndParam == recipes.Count)
+            // This block runs once every row has been requested and its reply received.
+            if (nGlobalCntSndParam == recipes.Count && nGlobalCntRcvParam == nGlobalCntSndParam)
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -267,7 +280,7 @@ namespace CalreTor.Panels
                     // factor of 1.0. Grip force therefore goes out unscaled: 50.00 becomes 50.
                     if (recipes[ii].NScaling == KScalingPos)
                     {
-                        TempValue = (uint)(Convert.ToDouble(recipes[ii].Value) / KScalingPos);
+                        TempValue = (uint)Math.Round(Convert.ToDouble(recipes[ii].Value) / KScalingPos);
                     }
                     else
                     {
@@ -306,18 +319,18 @@ namespace CalreTor.Panels
                     // File layout: a title line, an empty line, then one line per row as
                     // "nRecipe:nIdx:Name:Value", for example "0:20:Base Position:10.00". The
                     // loader depends on exactly this layout.
-                    System.IO.TextWriter tw = new System.IO.StreamWriter(saveFileDialog1.FileName);
-
-                    tw.WriteLine("Cyleren Recipes");
-                    tw.WriteLine("");
-
-                    for (int ii = 0; ii < recipes.Count; ii++)
+                    // using closes the file on a write error too.
+                    using (System.IO.TextWriter tw = new System.IO.StreamWriter(saveFileDialog1.FileName))
                     {
-                        tw.WriteLine("{0}:{1}:{2}:{3}", recipes[ii].nRecipe, recipes[ii].nIdx, recipes[ii].Name, recipes[ii].Value);
+                        tw.WriteLine("Cyleren Recipes");
+                        tw.WriteLine("");
+
+                        for (int ii = 0; ii < recipes.Count; ii++)
+                        {
+                            tw.WriteLine("{0}:{1}:{2}:{3}", recipes[ii].nRecipe, recipes[ii].nIdx, recipes[ii].Name, recipes[ii].Value);
+                        }
+                        tw.Flush();
                     }
-                    tw.Flush();
-                    tw.Close();
-                    tw = null;
                 }
                 catch (System.IO.IOException excp)
                 {
@@ -339,9 +352,10 @@ namespace CalreTor.Panels
 
             if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                System.IO.TextReader tr = null;
                 try
                 {
-                    System.IO.TextReader tr = System.IO.File.OpenText(openFileDialog1.FileName);
+                    tr = System.IO.File.OpenText(openFileDialog1.FileName);
                     // The two header lines are skipped. After that, lines are assigned to rows by
                     // position, not by the nIdx they contain.
                     string Line;                                                             // leggo titolo e CRLF
@@ -364,7 +378,8 @@ namespace CalreTor.Panels
                                 recipes[ii].nRecipe = Convert.ToUInt16(Lines[0]);
                                 // nIdx is taken from the file and replaces the drive index for
                                 // this row, so an edited file changes which drive index a later
-                                // store or read uses. A value above 255 throws.
+                                // store or read uses. A value above 255 or a non-numeric field
+                                // ends the load with a message; rows already read stay overwritten.
                                 recipes[ii].nIdx = Convert.ToByte(Lines[1]);
                                 recipes[ii].Name = Lines[2];
                                 // Loaded values are not range-checked. White marks them as changed
@@ -384,9 +399,13 @@ namespace CalreTor.Panels
                     tr.Close();
                     tr = null;
                 }
-                catch (System.IO.IOException excp)
+                catch (Exception excp) when (excp is System.IO.IOException || excp is FormatException || excp is OverflowException)
                 {
                     MessageBox.Show(excp.ToString());
+                }
+                finally
+                {
+                    if (tr != null) tr.Close();
                 }
             }
         }
@@ -549,26 +568,26 @@ namespace CalreTor.Panels
                 cnt = ii * NUMPARAMRECIPE;
 
                 rcps[ii].nNum = (byte)ii;
-                rcps[ii].BasePosition = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].OffsetPosition = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].Teach1Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].Teach2Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].LimitPosition = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].TollInPos = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].VSw1Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].VSw2Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].VSw3Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].VSw4Position = Convert.ToInt32(recipes[cnt++].Value);
-                rcps[ii].TollVSw1234 = Convert.ToUInt32(recipes[cnt++].Value);
-                rcps[ii].DriveVelocity = Convert.ToUInt32(recipes[cnt++].Value);
-                rcps[ii].GripForce = Convert.ToUInt32(recipes[cnt++].Value); ;
+                rcps[ii].BasePosition = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].OffsetPosition = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].Teach1Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].Teach2Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].LimitPosition = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].TollInPos = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].VSw1Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].VSw2Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].VSw3Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].VSw4Position = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].TollVSw1234 = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].DriveVelocity = Convert.ToDouble(recipes[cnt++].Value);
+                rcps[ii].GripForce = Convert.ToDouble(recipes[cnt++].Value); ;
             }
 
-            Recipe.HomePosition = Convert.ToInt32(recipes[cnt++].Value);
-            Recipe.LimiteH = Convert.ToInt32(recipes[cnt++].Value);
-            Recipe.LimiteL = Convert.ToInt32(recipes[cnt++].Value);
-            Recipe.Acceleration = Convert.ToUInt32(recipes[cnt++].Value);
-            Recipe.Deceleration = Convert.ToUInt32(recipes[cnt++].Value);
+            Recipe.HomePosition = Convert.ToDouble(recipes[cnt++].Value);
+            Recipe.LimiteH = Convert.ToDouble(recipes[cnt++].Value);
+            Recipe.LimiteL = Convert.ToDouble(recipes[cnt++].Value);
+            Recipe.Acceleration = Convert.ToDouble(recipes[cnt++].Value);
+            Recipe.Deceleration = Convert.ToDouble(recipes[cnt++].Value);
 
         }
 
@@ -658,7 +677,7 @@ namespace CalreTor.Panels
             lock (msg.lockObj)
             {
                 // Process the received message
-                for (int ij = 0; ij < msg.queueRcvReq.nCount(); ij++)
+                for (int ij = msg.queueRcvReq.nCount(); ij > 0; ij--)
                 {
                     CheckFrameUsb(msg.queueRcvReq.DeToQueue());
                 }
@@ -719,8 +738,6 @@ namespace CalreTor.Panels
 
         public void FunctionRaisesEvent(ushort nCode)
         {
-            // The argument is overwritten, so subscribers always receive 0.
-            nCode = 0;
             if (StatusUpdated != null)
                 StatusUpdated(this, nCode);
         }

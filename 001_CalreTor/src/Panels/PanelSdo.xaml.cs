@@ -39,14 +39,26 @@ namespace CalreTor.Panels
         private void txtWrite_Click(object sender, RoutedEventArgs e)
         {
             // All three address fields are read as hex without a 0x prefix. For example, "20"
-            // gives node 32 and "6060" gives index 0x6060. Text that does not parse throws here,
-            // before anything is queued.
-            UInt32 nNodeId = UInt32.Parse(txtNodeId.Text, NumberStyles.HexNumber);
-            UInt16 wIdx = UInt16.Parse(txtIndex.Text, NumberStyles.HexNumber);
-            byte bSub = byte.Parse(txtSubIndex.Text, NumberStyles.HexNumber);
-            // Length is read as decimal. Only 1, 2 and 4 select a write; any other number queues
-            // nothing, but the value box is still greyed as if accepted.
-            int nLength = Convert.ToUInt16(txtLength.Text);
+            // gives node 32 and "6060" gives index 0x6060. Text that does not parse is reported
+            // in a message box, before anything is queued.
+            UInt32 nNodeId;
+            UInt16 wIdx;
+            byte bSub;
+            int nLength;
+            try
+            {
+                nNodeId = UInt32.Parse(txtNodeId.Text, NumberStyles.HexNumber);
+                wIdx = UInt16.Parse(txtIndex.Text, NumberStyles.HexNumber);
+                bSub = byte.Parse(txtSubIndex.Text, NumberStyles.HexNumber);
+                // Length is read as decimal. Only 1, 2 and 4 select a write; any other number
+                // queues nothing, but the value box is still greyed as if accepted.
+                nLength = Convert.ToUInt16(txtLength.Text);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             bool converedOk;
             uint uVal = 0;
             int iVal = 0;
@@ -99,10 +111,17 @@ namespace CalreTor.Panels
 
         private void txtRead_Click(object sender, RoutedEventArgs e)
         {
-            UInt32 nNodeId = UInt32.Parse(txtNodeId.Text, NumberStyles.HexNumber);
-            UInt16 wIdx = UInt16.Parse(txtIndex.Text, NumberStyles.HexNumber);
-            byte bSub = byte.Parse(txtSubIndex.Text, NumberStyles.HexNumber);
-            msg.ReadSdo(nNodeId, wIdx, bSub);
+            try
+            {
+                UInt32 nNodeId = UInt32.Parse(txtNodeId.Text, NumberStyles.HexNumber);
+                UInt16 wIdx = UInt16.Parse(txtIndex.Text, NumberStyles.HexNumber);
+                byte bSub = byte.Parse(txtSubIndex.Text, NumberStyles.HexNumber);
+                msg.ReadSdo(nNodeId, wIdx, bSub);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
@@ -192,7 +211,7 @@ namespace CalreTor.Panels
             // protocol object.
             lock (msg.lockObj)
             {
-                for (int j = 0; j < msg.queueRcvReq.nCount(); j++)
+                for (int j = msg.queueRcvReq.nCount(); j > 0; j--)
                 {
                     CheckFrameUsb(msg.queueRcvReq.DeToQueue());
                 }
@@ -237,8 +256,6 @@ namespace CalreTor.Panels
         }
         public void FunctionRaisesEvent(ushort nCode)     //Raises event
         {
-            // The incoming code is overwritten, so subscribers always receive 0.
-            nCode = 0; //no function yet
             if (StatusUpdated != null)
             {
                 StatusUpdated(this, nCode);
