@@ -213,7 +213,7 @@ namespace Peak.Can.Basic
                     {
                         node.transferKey = key;
                         node.download = new List<byte>();
-                        node.downloadSize = (command & 0x01) != 0 ? BitConverter.ToInt32(data, 4) : -1;
+                        node.downloadSize = BitConverter.ToInt32(data, 4);
                     }
                     answer.DATA[0] = 0x60;
                     break;
@@ -227,7 +227,7 @@ namespace Peak.Can.Basic
                     if ((command & 0x01) != 0)
                     {
                         // The size announced in the initiate frame must match the bytes received.
-                        if (node.downloadSize < 0 || node.downloadSize == node.download.Count)
+                        if (node.downloadSize == node.download.Count)
                             node.objects[key] = node.download.ToArray();
                         else
                             Abort(ref answer, ABORT_LENGTH);

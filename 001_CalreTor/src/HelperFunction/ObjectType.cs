@@ -125,12 +125,8 @@ namespace CalreTor.HelperFunction
                        else
                        { Ober.RW = false; continue; }
 
-                       //Index
-                       if (Xn.Attributes["index"].InnerText.StartsWith("0x"))
-                           //Hexadecimal
-                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
-                       else
-                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
+                       //Index, hexadecimal with or without the 0x prefix
+                       Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
                        //SubIndex
                        Ober.SubIndex = 0;
                        //Name
@@ -169,12 +165,8 @@ namespace CalreTor.HelperFunction
                            else
                            { Ober.RW = false; continue; }
                            
-                           //Index
-                           if (Xn.Attributes["index"].InnerText.StartsWith("0x"))
-                               //Hexadecimal
-                               Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
-                           else
-                               Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
+                           //Index, hexadecimal with or without the 0x prefix
+                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
 
                            //SubIndex
                            Ober.SubIndex = Convert.ToByte(Xn_Sub.Attributes["subIndex"].InnerText, 16);

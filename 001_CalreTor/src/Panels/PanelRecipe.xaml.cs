@@ -202,9 +202,9 @@ namespace CalreTor.Panels
 
                     DisableTimer();
                     EnableGuiRW();
-                    // Pushing the sent count past Count keeps both branches above false on any
-                    // tick already queued before the timer stopped. This stops a second completion
-                    // event and an out-of-range list access.
+                    // Pushing the sent count past Count keeps the request and completion branches
+                    // false on any tick already queued before the timer stopped (a repeat needs 20
+                    // ticks). This stops a second completion event and an out-of-range list access.
                     nGlobalCntSndParam = (ushort)(recipes.Count + 1);
 
                     if (bButtonRW == 1) lbResultRW.Content = "Read Parameters Completed";
