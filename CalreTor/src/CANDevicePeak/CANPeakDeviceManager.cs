@@ -480,7 +480,7 @@ namespace CANDevicePeak
                         bIsRunning = true;
                         return stsResult;
                     }
-                    else if ((i == PCANBasic.PCAN_USBBUS8) && ((uint)stsResult != 0))
+                    else if ((i == PCANBasic.PCAN_USBBUS8) && (stsResult != TPCANStatus.PCAN_ERROR_OK))
                     {
                         MessageBox.Show("Not Found USB PCAN Device");
                         System.Environment.Exit(0);
@@ -666,15 +666,16 @@ namespace CANDevicePeak
                                     // sdo read request
                                     if ((msdRead.DATA[0] & 0x40) == 0x40)
                                     {
-                                        //check final adjabar and data size indicated
-                                        bool eXpeditedTransfer = System.Convert.ToBoolean((msdRead.DATA[0] & 0x01));
-                                        bool SizeIndicate = ((msdRead.DATA[0] & 0x02) == 0x02);
+                                        // Bit 0 (s) marks an indicated size, bit 1 (e) an
+                                        // expedited transfer.
+                                        bool sizeIndicated = System.Convert.ToBoolean((msdRead.DATA[0] & 0x01));
+                                        bool expeditedTransfer = ((msdRead.DATA[0] & 0x02) == 0x02);
 
                                         // Bit 0 and bit 1 both set: the data is already inside
                                         // this reply. It goes to the queue tagged with the
                                         // requested index, subindex and page, and the transfer
                                         // ends.
-                                        if (eXpeditedTransfer & SizeIndicate)
+                                        if (sizeIndicated & expeditedTransfer)
                                         {
                                             // Bits 2-3 of the command byte give the count of
                                             // unused data bytes (for 0x4B: (0x4B & 0x0C) >> 2 =
@@ -688,7 +689,7 @@ namespace CANDevicePeak
 
                                             iState = 1000;
                                         }
-                                        if (eXpeditedTransfer & !SizeIndicate)
+                                        if (sizeIndicated & !expeditedTransfer)
                                         {
                                             // read data till transfer end.
                                             nTemp = System.BitConverter.ToUInt32(msdRead.DATA, 4);
@@ -984,25 +985,21 @@ namespace CANDevicePeak
 
         public UInt32 setOPmode(byte nNode)
         {
-            UInt32 res = setMode(nNode, (byte)(1));
-            return res;
+            return setMode(nNode, (byte)SETNODEMODE.OPMODE);
         }
 
         public UInt32 setSTOPmode(byte nNode)
         {
-            UInt32 res = setMode(nNode, 2);
-            return res;
+            return setMode(nNode, (byte)SETNODEMODE.STOP);
         }
         public UInt32 setPREOPmode(byte nNode)
         {
-            UInt32 res = setMode(nNode, 0x80);
-            return res;
+            return setMode(nNode, (byte)SETNODEMODE.PREOP);
         }
 
         public UInt32 setRESETNODEmode(byte nNode)
         {
-            UInt32 res = setMode(nNode, 0x81);
-            return res;
+            return setMode(nNode, (byte)SETNODEMODE.RESETNODE);
         }
 
         public UInt32 setMode(byte nNode, byte Mode)
@@ -1023,7 +1020,7 @@ namespace CANDevicePeak
             byte[] Values = new byte[8];
             // COB-ID 0x700 + node is the heartbeat/node-guard ID for that node, so node 3 gives
             // 0x703.
-            UInt32 COBID = 0x700u + ((UInt32)nNode);
+            UInt32 COBID = 0x700u + nNode;
 
             byte GetMode = 0;
 
@@ -1042,7 +1039,7 @@ namespace CANDevicePeak
             lock (sync)
             {
 
-                if ((msg.DATA[0] & (byte)0x40) == (byte)0x40)
+                if ((msg.DATA[0] & 0x40) == 0x40)
                 {
                     return (SdoRead(msg));
                 }
@@ -1062,11 +1059,11 @@ namespace CANDevicePeak
              // msg.ID carries the node number, and the request COB-ID is 0x600 + node (node 5
              // gives 0x605). msg.ID should be below 0x80, or the result is not in the SDO request
              // range.
-             UInt32 cob_id = 0x600u + (UInt32)(msg.ID);
+             UInt32 cob_id = 0x600u + msg.ID;
 
              // 0x40 is the upload-initiate command. Bytes 1-3 carry the index (low, high) and
              // subindex from the caller's frame.
-             downloadValues[0] = System.Convert.ToByte((byte)0x40);
+             downloadValues[0] = 0x40;
              downloadValues[1] = msg.DATA[1];
              downloadValues[2] = msg.DATA[2];
              downloadValues[3] = msg.DATA[3];
@@ -1085,7 +1082,7 @@ namespace CANDevicePeak
              UInt32 StatusRead = 0;
              byte[] downloadValues = new byte[8];
 
-             UInt32 cob_id = 0x600u + (UInt32)(msg.ID);
+             UInt32 cob_id = 0x600u + msg.ID;
 
              downloadValues[1] = msg.DATA[1];
              downloadValues[2] = msg.DATA[2];
@@ -1095,7 +1092,7 @@ namespace CANDevicePeak
              // 0x23 for 4. Data goes in bytes 4-7.
              if (msg.LEN == 1)
              {
-                 downloadValues[0] = System.Convert.ToByte(0x2F);
+                 downloadValues[0] = 0x2F;
                  downloadValues[4] = msg.DATA[4];
 
                  downloadValues[5] = 0;
@@ -1108,7 +1105,7 @@ namespace CANDevicePeak
              }
              else if (msg.LEN == 2)
              {
-                 downloadValues[0] = System.Convert.ToByte(0x2B);
+                 downloadValues[0] = 0x2B;
                  downloadValues[4] = msg.DATA[4];
                  downloadValues[5] = msg.DATA[5];
 
@@ -1121,7 +1118,7 @@ namespace CANDevicePeak
              }
              else if (msg.LEN == 3)
              {
-                 downloadValues[0] = System.Convert.ToByte(0x27);
+                 downloadValues[0] = 0x27;
                  downloadValues[4] = msg.DATA[4];
                  downloadValues[5] = msg.DATA[5];
                  downloadValues[6] = msg.DATA[6];
@@ -1134,7 +1131,7 @@ namespace CANDevicePeak
              }
              else if (msg.LEN == 4)
              {
-                 downloadValues[0] = System.Convert.ToByte(0x23);
+                 downloadValues[0] = 0x23;
                  downloadValues[4] = msg.DATA[4];
                  downloadValues[5] = msg.DATA[5];
                  downloadValues[6] = msg.DATA[6];
@@ -1147,7 +1144,7 @@ namespace CANDevicePeak
              else if (msg.LEN >= 8)
              {
                  // 0x21 announces the total size in bytes 4-7, here msg.LEN.
-                 downloadValues[0] = System.Convert.ToByte(0x21);
+                 downloadValues[0] = 0x21;
                  downloadValues[4] = msg.LEN;
                  downloadValues[5] = 0;
                  downloadValues[6] = 0;

@@ -114,36 +114,36 @@ namespace CalreTor.HelperFunction
                    // Only the presence of SubNumber matters. Its value is never read.
                    if (Xn.Attributes["SubNumber"] == null)
                    {
-                       ObjectType Ober = new ObjectType();
+                       ObjectType obj = new ObjectType();
 
                        //RW 
                        if (Xn.Attributes["accessType"] != null)
                            if (Xn.Attributes["accessType"].InnerText.StartsWith("rw"))
-                               Ober.RW = true;
+                               obj.RW = true;
                            else
-                           { Ober.RW = false; continue; }
+                           { obj.RW = false; continue; }
                        else
-                       { Ober.RW = false; continue; }
+                       { obj.RW = false; continue; }
 
                        //Index, hexadecimal with or without the 0x prefix
-                       Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
+                       obj.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
                        //SubIndex
-                       Ober.SubIndex = 0;
+                       obj.SubIndex = 0;
                        //Name
-                       Ober.Name = Xn.Attributes["name"].InnerText;
+                       obj.Name = Xn.Attributes["name"].InnerText;
                        //DataType
                        if (Xn.Attributes["dataType"] != null)
-                           Ober.DataType = Convert.ToByte(Xn.Attributes["dataType"].InnerText, 16);
+                           obj.DataType = Convert.ToByte(Xn.Attributes["dataType"].InnerText, 16);
 
                        // objectType is parsed as decimal and is required here, while sub-objects
                        // treat it as optional. dataType is always parsed as hex: "0x0007" gives 7,
                        // and a missing dataType leaves 0. The index is hex with or without the "0x"
                        // prefix, so "0x6040" and "6040" both give 24640. Values above 0xFFFF throw
                        // OverflowException.
-                       Ober.StructType = Convert.ToByte(Xn.Attributes["objectType"].InnerText);
-                       Ober.ActualValue = Xn.Attributes["actualValue"].InnerText;
+                       obj.StructType = Convert.ToByte(Xn.Attributes["objectType"].InnerText);
+                       obj.ActualValue = Xn.Attributes["actualValue"].InnerText;
 
-                       ListObjFile.Add(Ober);
+                       ListObjFile.Add(obj);
                    }
                    else
                    {
@@ -154,38 +154,38 @@ namespace CalreTor.HelperFunction
                        for (int j = 0; j < Xn_SubObj.Count; ++j)
                        {
                            XmlNode Xn_Sub = Xn_SubObj[j];
-                           ObjectType Ober = new ObjectType();
+                           ObjectType obj = new ObjectType();
                            
                            //RW 
                            if (Xn_Sub.Attributes["accessType"] != null)
                                if (Xn_Sub.Attributes["accessType"].InnerText.StartsWith("rw"))
-                                   Ober.RW = true;
+                                   obj.RW = true;
                                else
-                               { Ober.RW = false; continue; }
+                               { obj.RW = false; continue; }
                            else
-                           { Ober.RW = false; continue; }
+                           { obj.RW = false; continue; }
                            
                            //Index, hexadecimal with or without the 0x prefix
-                           Ober.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
+                           obj.Index = Convert.ToUInt16(Xn.Attributes["index"].InnerText, 16);
 
                            //SubIndex
-                           Ober.SubIndex = Convert.ToByte(Xn_Sub.Attributes["subIndex"].InnerText, 16);
+                           obj.SubIndex = Convert.ToByte(Xn_Sub.Attributes["subIndex"].InnerText, 16);
 
                            //Name
-                           Ober.Name = Xn_Sub.Attributes["name"].InnerText;
+                           obj.Name = Xn_Sub.Attributes["name"].InnerText;
 
                            //DataType
                            if (Xn_Sub.Attributes["dataType"] != null)
-                               Ober.DataType = Convert.ToByte(Xn_Sub.Attributes["dataType"].InnerText, 16);
+                               obj.DataType = Convert.ToByte(Xn_Sub.Attributes["dataType"].InnerText, 16);
 
                            if (Xn_Sub.Attributes["objectType"] != null)
-                               Ober.StructType = Convert.ToByte(Xn_Sub.Attributes["objectType"].InnerText);
+                               obj.StructType = Convert.ToByte(Xn_Sub.Attributes["objectType"].InnerText);
 
                            // actualValue is required; when it is absent, the
                            // NullReferenceException ends the parse with 0x8001.
-                           Ober.ActualValue = Xn_Sub.Attributes["actualValue"].InnerText;
+                           obj.ActualValue = Xn_Sub.Attributes["actualValue"].InnerText;
 
-                           ListObjFile.Add(Ober);
+                           ListObjFile.Add(obj);
                        }
                    }
                }

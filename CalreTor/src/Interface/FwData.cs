@@ -1,4 +1,3 @@
-#pragma warning disable 8500
 using System.Runtime.Remoting;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -101,4 +100,3 @@ namespace CalreTor.Interface
 
     }
 }
-#pragma warning restore 8500

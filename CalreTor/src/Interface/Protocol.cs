@@ -43,7 +43,7 @@ namespace CalreTor.Interface
                 frame.DATA[3] = SubIdx;
                 // The bytes after the value stay zero, so the 8-byte payload carries nothing left
                 // over from before.
-                frame.DATA[4] = (byte)(Value);
+                frame.DATA[4] = Value;
                 frame.DATA[5] = 0;
                 frame.DATA[6] = 0;
                 frame.DATA[7] = 0;
@@ -358,13 +358,12 @@ namespace CalreTor.Interface
         #endregion
         public TPCANMsg DeQueueData()
         {
-            TPCANMsg? frame = null;
             lock (lockObj)
             {
                 if (queueSendReq.nCount() > 0) return queueSendReq.DeToQueue();
             }
             // An empty queue gives an empty frame (DATA null).
-            return frame.GetValueOrDefault();
+            return new TPCANMsg();
         }
         public Int32 GetNumberSendFrame()
         {
