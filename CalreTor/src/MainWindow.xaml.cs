@@ -35,7 +35,7 @@ namespace CalreTor
         /// Counts OK ticks for the CAN lamp blink and wraps back to 0 at 29.
         /// </summary>
         ulong nFramesCounter = 0;
-        private enum PAGE {CANSDO,FWPARAMMACRO};
+        private enum PAGE {CONTROL,RECIPE};
         private Recipe[] rcp = new Recipe[8];
         private ushort nCurrentTab = 0;
         /// <summary>
@@ -170,9 +170,9 @@ namespace CalreTor
                             // to 4.
                             if (panel[0].isPanelActive())
                             {
-                                // Replies for index 11267 go to the recipe panel even while the
+                                // Replies for index 0x2C03 go to the recipe panel even while the
                                 // control panel is shown.
-                                if (idx == 11267)
+                                if (idx == 0x2C03)
                                     panel[1].AddtoQueue(t);
                                 else panel[0].AddtoQueue(t);
                             }
@@ -308,27 +308,27 @@ namespace CalreTor
         /// </summary>
         private void btnCtrlPanel_Click(object sender, RoutedEventArgs e)
         {
-            if (nCurrentTab != (ushort)PAGE.CANSDO)
+            if (nCurrentTab != (ushort)PAGE.CONTROL)
             {
                 CloseAllActivePanel();
                 panel[0].EnterPanel();
-                nCurrentTab = (ushort)PAGE.CANSDO;
+                nCurrentTab = (ushort)PAGE.CONTROL;
             }
         }
 
     
 
         /// <summary>
-        /// The recipe tab is stored as PAGE.FWPARAMMACRO (1), which matches panel[1].
+        /// The recipe tab is stored as PAGE.RECIPE (1), which matches panel[1].
         /// </summary>
         private void btnRecipe_Click(object sender, RoutedEventArgs e)
         {
-            if (nCurrentTab != (ushort)PAGE.FWPARAMMACRO) {
+            if (nCurrentTab != (ushort)PAGE.RECIPE) {
                 CloseAllActivePanel();
                 // The recipe panel takes the node id from the control panel each time it opens.
                 panel[1].SetNodeId(pControl.getNodeId());
                 panel[1].EnterPanel();
-                nCurrentTab = (ushort)PAGE.FWPARAMMACRO;
+                nCurrentTab = (ushort)PAGE.RECIPE;
             }
 
         }

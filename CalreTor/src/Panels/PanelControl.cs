@@ -30,8 +30,7 @@ namespace CalreTor.Panels
         }
 
         /// <summary>
-        /// These constants index vectData. Several of them are also passed to setSingleBit and as a
-        /// shift count, where the number serves as a control-word bit position.
+        /// These constants index vectData.
         /// </summary>
         const int RAM_MEM0 = 0;
         const int RAM_MEM1 = 1;
@@ -281,7 +280,7 @@ namespace CalreTor.Panels
 
             vectData[RAM_ACCELERATION].Index = 0x2C00;
             vectData[RAM_ACCELERATION].Lenght = 4;
-            vectData[RAM_ACCELERATION].SubIdx = 50;
+            vectData[RAM_ACCELERATION].SubIdx = 0x32;
             vectData[RAM_ACCELERATION].UpDateAlways = false;
 
             vectData[RAM_DECELERATION].Index = 0x2C00;
@@ -516,13 +515,13 @@ namespace CalreTor.Panels
         {
             if (btEnable.IsChecked == true)
             {
-                // RAM_MEM0 is 0, so Enable is control-word bit 0.
-                setSingleBit(0x1, RAM_MEM0);
+                // Enable is control-word bit 0.
+                setSingleBit(0x1, 0);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
             else
             {
-                setSingleBit(0x0, RAM_MEM0);
+                setSingleBit(0x0, 0);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
 
@@ -532,13 +531,13 @@ namespace CalreTor.Panels
         {
             if (btStop.IsChecked == true)
             {
-                // RAM_DECELERATION is 19, so Stop is control-word bit 19.
-                setSingleBit(0x1, RAM_DECELERATION); //// STOP
+                // Stop is control-word bit 19.
+                setSingleBit(0x1, 19); //// STOP
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
             else
             {
-                setSingleBit(0x0, RAM_DECELERATION);
+                setSingleBit(0x0, 19);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
         }
@@ -547,13 +546,13 @@ namespace CalreTor.Panels
         {
             if (btMove.IsChecked == true)
             {
-                // RAM_MEM1 is 1, so Move is control-word bit 1.
-                setSingleBit(0x1, RAM_MEM1); //// MOVE
+                // Move is control-word bit 1.
+                setSingleBit(0x1, 1); //// MOVE
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
             else
             {
-                setSingleBit(0x0, RAM_MEM1);
+                setSingleBit(0x0, 1);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
         }
@@ -562,13 +561,13 @@ namespace CalreTor.Panels
         {
             if (btResetErr.IsChecked == true)
             {
-                // This sets bit 2, the same bit that RAM_CONTROL_WORD clears in the else branch.
+                // Error reset is control-word bit 2.
                 setSingleBit(0x1,2);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
             else
             {
-                setSingleBit(0x0, RAM_CONTROL_WORD);
+                setSingleBit(0x0, 2);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
         }
@@ -577,13 +576,13 @@ namespace CalreTor.Panels
         {
             if (btJog.IsChecked == true)
             {
-                // RAM_GRIPPER_VALUE is 3, so Jog is control-word bit 3.
-                setSingleBit(0x1, RAM_GRIPPER_VALUE);
+                // Jog is control-word bit 3.
+                setSingleBit(0x1, 3);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
             else
             {
-                setSingleBit(0x0, RAM_GRIPPER_VALUE);
+                setSingleBit(0x0, 3);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
         }
@@ -592,8 +591,8 @@ namespace CalreTor.Panels
         {
             if (bTeach.IsChecked == true)
             {
-                // RAM_STATUS_WORD is 4, so Teach is control-word bit 4.
-                setSingleBit(0x1, RAM_STATUS_WORD); //// TEACH
+                // Teach is control-word bit 4.
+                setSingleBit(0x1, 4); //// TEACH
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
 
                 // Queues 120 reads of the selected teach position right after teach is switched
@@ -621,7 +620,7 @@ namespace CalreTor.Panels
             }
             else
             {
-                setSingleBit(0x0, RAM_STATUS_WORD);
+                setSingleBit(0x0, 4);
                 msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             }
         }
@@ -647,9 +646,9 @@ namespace CalreTor.Panels
         /// </summary>
         private void cmbExecMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // RAM_ACCELERATION is 18, giving one flag for each of the 18 editable fields. The
-            // order follows EnableDisableTxtField, not the RAM_ order.
-            bool[] var = new bool[RAM_ACCELERATION];
+            // One flag for each of the 18 editable fields. The order follows
+            // EnableDisableTxtField, not the RAM_ order.
+            bool[] var = new bool[18];
             string st = cmbExecMode.SelectedItem.ToString();
 
             // Maps the combo text back to its mode number. The text must match an opModeDict value
@@ -817,7 +816,7 @@ namespace CalreTor.Panels
 
         private void cmbNumNode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string st = (string)cmbNumNode.SelectedItem.ToString();
+            string st = cmbNumNode.SelectedItem.ToString();
             NodeId = Convert.ToUInt32(st);
         }
 
@@ -832,8 +831,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -841,7 +840,7 @@ namespace CalreTor.Panels
                         _txtb.Text = String.Format("{0:0.00}", Convert.ToDouble(_txtb.Text));
                         // The cast truncates toward zero. For example, 1.0001 / 0.0003125 =
                         // 3200.32, which is sent as 3200.
-                        msg.WriteSdoInt32(NodeId, vectData[5].Index, vectData[5].SubIdx, (int)(val / KScalingPos));
+                        msg.WriteSdoInt32(NodeId, vectData[RAM_BASE_POSITION].Index, vectData[RAM_BASE_POSITION].SubIdx, (int)(val / KScalingPos));
                     }
                     else
                     {
@@ -867,14 +866,14 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
                         _txtb.Background = Brushes.White;
                         _txtb.Text = String.Format("{0:0.00}", Convert.ToDouble(_txtb.Text));
-                        msg.WriteSdoInt32(NodeId, vectData[6].Index, vectData[6].SubIdx, (int)(val / KScalingPos));
+                        msg.WriteSdoInt32(NodeId, vectData[RAM_OFFSET_POSITION].Index, vectData[RAM_OFFSET_POSITION].SubIdx, (int)(val / KScalingPos));
                     }
                     else
                     {
@@ -900,14 +899,14 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
                         _txtb.Background = Brushes.White;
                         _txtb.Text = String.Format("{0:0.00}", Convert.ToDouble(_txtb.Text));
-                        msg.WriteSdoInt32(NodeId, vectData[7].Index, vectData[7].SubIdx, (int)(val / KScalingPos));
+                        msg.WriteSdoInt32(NodeId, vectData[RAM_TEACH1_POS].Index, vectData[RAM_TEACH1_POS].SubIdx, (int)(val / KScalingPos));
                     }
                     else
                     {
@@ -933,14 +932,14 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
                         _txtb.Background = Brushes.White;
                         _txtb.Text = String.Format("{0:0.00}", Convert.ToDouble(_txtb.Text));
-                        msg.WriteSdoInt32(NodeId, vectData[8].Index, vectData[8].SubIdx, (int)(val / KScalingPos));
+                        msg.WriteSdoInt32(NodeId, vectData[RAM_TEACH2_POS].Index, vectData[RAM_TEACH2_POS].SubIdx, (int)(val / KScalingPos));
                     }
                     else
                     {
@@ -966,14 +965,14 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
                         _txtb.Background = Brushes.White;
                         _txtb.Text = String.Format("{0:0.00}", Convert.ToDouble(_txtb.Text));
-                        msg.WriteSdoInt32(NodeId, vectData[9].Index, vectData[9].SubIdx, (int)(val / KScalingPos));
+                        msg.WriteSdoInt32(NodeId, vectData[RAM_LIMIT_POSITION].Index, vectData[RAM_LIMIT_POSITION].SubIdx, (int)(val / KScalingPos));
                     }
                     else
                     {
@@ -999,8 +998,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     // Tolerances are written as unsigned values and are checked only for being at
                     // least 0, with no upper limit.
@@ -1034,8 +1033,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= 0)
                     {
@@ -1067,8 +1066,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1100,8 +1099,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1133,8 +1132,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1166,8 +1165,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1199,8 +1198,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1232,8 +1231,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1265,8 +1264,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.PosMin && val <= rangeLimit.PosMax)
                     {
@@ -1298,8 +1297,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     // Force uses the fixed 0 to 100 torque range and a scale factor of 1.0, so
                     // 42.7 is sent as 42.
@@ -1333,8 +1332,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.VelMin && val <= rangeLimit.VelMax)
                     {
@@ -1368,8 +1367,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.AccMin && val <= rangeLimit.AccMax)
                     {
@@ -1401,8 +1400,8 @@ namespace CalreTor.Panels
             if (e.Key == Key.Return)
             {
                 double val;
-                bool intValue = Double.TryParse(_txtb.Text, out val);
-                if (intValue == true)
+                bool isDouble = Double.TryParse(_txtb.Text, out val);
+                if (isDouble == true)
                 {
                     if (val >= rangeLimit.DecMin && val <= rangeLimit.DecMax)
                     {
@@ -1772,12 +1771,12 @@ namespace CalreTor.Panels
         {
         }
         /// <summary>
-        /// Sets bit 20 (RAM_HOME_POSITION) to Val, writes it, and clears it 2 s later, producing a
-        /// timed pulse.
+        /// Sets control-word bit 20 to Val, writes it, and clears it 2 s later, producing a timed
+        /// pulse.
         /// </summary>
         public void SetPositionZero(uint Val)
         {
-            setSingleBit(Val, RAM_HOME_POSITION); //// PZero
+            setSingleBit(Val, 20); //// PZero
             msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
             DoRunAsync1();
         }
@@ -1785,7 +1784,7 @@ namespace CalreTor.Panels
         public async Task DoRunAsync1()
         {
             await Task.Delay(2000);
-            setSingleBit(0x0, RAM_HOME_POSITION); //// PZero
+            setSingleBit(0x0, 20); //// PZero
             msg.WriteSdoDWord(NodeId, 0x2C00, 0x3, dwControlWord);
         }
 
@@ -1802,9 +1801,7 @@ namespace CalreTor.Panels
         /// </summary>
         void setExecMode(uint Val)
         {
-            // RAM_LIMIT_L is 22, so this is the shift for the mode field. If that constant
-            // changes, the mode field moves with it.
-            uint tmp = (Val << RAM_LIMIT_L);
+            uint tmp = (Val << 22);
             dwControlWord &= 0x3FFFFF;
             dwControlWord |= tmp;
         }
@@ -1959,49 +1956,49 @@ namespace CalreTor.Panels
                 else if (bSubIdx == vectData[RAM_BASE_POSITION ].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtBasePos.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtBasePos.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if(!txtBasePos.IsReadOnly)
                         txtBasePos.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_OFFSET_POSITION].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtOffsetPos.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtOffsetPos.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtOffsetPos.IsReadOnly)
                         txtOffsetPos.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_TEACH1_POS].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtTeach1.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtTeach1.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtTeach1.IsReadOnly)
                         txtTeach1.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_TEACH2_POS].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtTeach2.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtTeach2.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtTeach2.IsReadOnly)
                         txtTeach2.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_LIMIT_POSITION].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtLimit.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtLimit.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtLimit.IsReadOnly)
                         txtLimit.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_HOME_POSITION].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtHomePos.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtHomePos.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtHomePos.IsReadOnly)
                         txtHomePos.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_LIMIT_H].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtLimitHigh.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtLimitHigh.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtLimitHigh.IsReadOnly)
                         txtLimitHigh.Background = Brushes.White;
                 }
@@ -2014,77 +2011,77 @@ namespace CalreTor.Panels
                 else if (bSubIdx == vectData[RAM_SW1].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtVirtualSw1.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtVirtualSw1.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtVirtualSw1.IsReadOnly)
                         txtVirtualSw1.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_SW2].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtVirtualSw2.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtVirtualSw2.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtVirtualSw2.IsReadOnly)
                         txtVirtualSw2.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_SW3].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtVirtualSw3.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtVirtualSw3.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtVirtualSw3.IsReadOnly)
                         txtVirtualSw3.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_SW4].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtVirtualSw4.Text = String.Format("{0:0.00}", Convert.ToDouble( (tmp * KScalingPos)));
+                    txtVirtualSw4.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtVirtualSw4.IsReadOnly)
                         txtVirtualSw4.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_TOLL_IN_POS].SubIdx)
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtTollInPos.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtTollInPos.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtTollInPos.IsReadOnly)
                         txtTollInPos.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_TOLL_VIRT_SW].SubIdx)
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtTollPosSw1234.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtTollPosSw1234.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtTollPosSw1234.IsReadOnly)
                         txtTollPosSw1234.Background = Brushes.White;
                 }
                 else if ((bSubIdx == vectData[RAM_DRIVE_VELOCITY].SubIdx) || (bSubIdx == 0x3C))
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtDriveVelocity.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtDriveVelocity.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtDriveVelocity.IsReadOnly)
                         txtDriveVelocity.Background = Brushes.White;
                 }
                 else if ((bSubIdx == vectData[RAM_GRIP_FORCE].SubIdx)  || (bSubIdx == 0x3D) )
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtGripForce.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingTorque)));
+                    txtGripForce.Text = String.Format("{0:0.00}", tmp * KScalingTorque);
                     if (!txtGripForce.IsReadOnly)
                         txtGripForce.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_ACCELERATION].SubIdx)
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtAcc.Text = String.Format("{0:0.00}", Convert.ToDouble( (tmp * KScalingPos)));
+                    txtAcc.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtAcc.IsReadOnly)
                         txtAcc.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_DECELERATION].SubIdx)
                 {
                     uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
-                    txtDecc.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtDecc.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtDecc.IsReadOnly)
                         txtDecc.Background = Brushes.White;
                 }
                 else if (bSubIdx == vectData[RAM_LIMIT_L].SubIdx)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                    txtLimitLow.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingPos)));
+                    txtLimitLow.Text = String.Format("{0:0.00}", tmp * KScalingPos);
                     if (!txtLimitLow.IsReadOnly)
                         txtLimitLow.Background = Brushes.White;
                 }
@@ -2104,7 +2101,7 @@ namespace CalreTor.Panels
                                 time.Hours,
                                 time.Minutes,
                                 time.Seconds);
-                    lbWorkingHours.Content = Convert.ToString(answer);
+                    lbWorkingHours.Content = answer;
                 }
                 else if (bSubIdx == 0x40)
                 {
@@ -2136,38 +2133,38 @@ namespace CalreTor.Panels
                     // The position limits are updated here and used by the next range check in the
                     // position fields.
                     rangeLimit.PosMax = (tmp * KScalingPos);
-                    txtPosMax.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.PosMax));
+                    txtPosMax.Text = String.Format("{0:0.00}", rangeLimit.PosMax);
 
                 }
                 else if (bSubIdx == 0x54)
                 {
                     int tmp = (BitConverter.ToInt32(frame.DATA, 4));
                     rangeLimit.PosMin = (tmp * KScalingPos);
-                    txtPosMin.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.PosMin));
+                    txtPosMin.Text = String.Format("{0:0.00}", rangeLimit.PosMin);
                 }
 
             }
             else if (wIdx == 0x6064)
             {
                 int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                txtActPos.Text = String.Format("{0:0.00}", Convert.ToDouble(((tmp + OFFSET_HW_ENCODER) * KScalingPos)));
+                txtActPos.Text = String.Format("{0:0.00}", (tmp + OFFSET_HW_ENCODER) * KScalingPos);
             }
             else if (wIdx == 0x606C)
             {
                 int tmp = (BitConverter.ToInt32(frame.DATA, 4));
-                txtActVel.Text = String.Format("{0:0.00}", Convert.ToDouble(tmp * KScalingPos));
+                txtActVel.Text = String.Format("{0:0.00}", tmp * KScalingPos);
             }
             else if (wIdx == 0x6077)
             {
                 // Torque is a 16-bit value in tenths. For example, 253 is shown as 25.30.
                 short tmp = (BitConverter.ToInt16(frame.DATA, 4));
-                txtActTorque.Text = String.Format("{0:0.00}", Convert.ToDouble(tmp * 0.1));
+                txtActTorque.Text = String.Format("{0:0.00}", tmp * 0.1);
             }
             else if (wIdx == 0x20C2)
             {
                 // Temperature is in thousandths. For example, 36500 is shown as 36.50.
                 double tmp = Convert.ToDouble(BitConverter.ToInt32(frame.DATA, 4)) / 1000;
-                txtActTemp.Text = String.Format("{0:0.00}", Convert.ToDouble(tmp));
+                txtActTemp.Text = String.Format("{0:0.00}", tmp);
             }
             else if (wIdx == 0x2FFE)
             {
@@ -2253,28 +2250,28 @@ namespace CalreTor.Panels
                 // Only the maximum comes from the drive. The minimum shown is always the initial
                 // 0.
                 rangeLimit.VelMax = (tmp * KScalingPos);
-                txtVelMax.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.VelMax));
-                txtVelMin.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.VelMin));
+                txtVelMax.Text = String.Format("{0:0.00}", rangeLimit.VelMax);
+                txtVelMin.Text = String.Format("{0:0.00}", rangeLimit.VelMin);
             }
             else if (wIdx == 0x60C5)
             {
                 uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
                 rangeLimit.AccMax = (tmp * KScalingPos);
-                txtAccMax.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.AccMax));
-                txtAccMin.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.AccMin));
+                txtAccMax.Text = String.Format("{0:0.00}", rangeLimit.AccMax);
+                txtAccMin.Text = String.Format("{0:0.00}", rangeLimit.AccMin);
             }
             else if (wIdx == 0x60C6)
             {
                 uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
                 rangeLimit.DecMax = (tmp * KScalingPos);
-                txtDecMax.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.DecMax));
-                txtDecMin.Text = String.Format("{0:0.00}", Convert.ToDouble(rangeLimit.DecMin));
+                txtDecMax.Text = String.Format("{0:0.00}", rangeLimit.DecMax);
+                txtDecMin.Text = String.Format("{0:0.00}", rangeLimit.DecMin);
             }
             else if (wIdx == 0x60E0)
             {
                 uint tmp = (BitConverter.ToUInt32(frame.DATA, 4));
                 // Force from 0x60E0 is divided by 10. For example, 425 is shown as 42.50.
-                txtGripForce.Text = String.Format("{0:0.00}", Convert.ToDouble((tmp * KScalingTorque / 10 )));
+                txtGripForce.Text = String.Format("{0:0.00}", tmp * KScalingTorque / 10);
                 if (!txtGripForce.IsReadOnly)
                     txtGripForce.Background = Brushes.White;
             }

@@ -121,13 +121,13 @@ namespace CalreTor.Panels
             uint nID;
 
             // Keeps the low 7 bits of the identifier, so 0x5A0 becomes 0x20.
-            nID = (uint)(frame.ID & 0x7f);
+            nID = frame.ID & 0x7f;
 
             bTemp = frame.DATA[0];
             bTemp &= 0b01000011;
 
             UInt16 IX = BitConverter.ToUInt16(frame.DATA, 1);
-            byte SubIX = (byte)frame.DATA[3];
+            byte SubIX = frame.DATA[3];
             int iData = BitConverter.ToInt32(frame.DATA, 4);
 
             // After 101 logged frames the log is wiped and the counter restarts, which bounds the
@@ -140,7 +140,7 @@ namespace CalreTor.Panels
             }
 
             string res;
-            res = ((uint)(frame.ID & 0x7f)).ToString("X");
+            res = (frame.ID & 0x7f).ToString("X");
             res = res + " " + frame.LEN.ToString();
             for (int i = 0; i < frame.DATA.Length; i++) res = res + " " + frame.DATA[i].ToString("X");
 

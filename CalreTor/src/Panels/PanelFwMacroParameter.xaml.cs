@@ -96,7 +96,7 @@ namespace CalreTor.Panels
 
             
             // These are the defaults for the bootloader message IDs and memory zones.
-            // FwDownloadACtion sets the same values again before each download.
+            // FwDownloadAction sets the same values again before each download.
             tBootloaderParameters.uiBootID = 0x308;
             tBootloaderParameters.uiEraseID = 0x30A;
             tBootloaderParameters.uiReadID = 0x309;
@@ -138,7 +138,7 @@ namespace CalreTor.Panels
             {
                 bDownloadFw = true;
                 PopPassword.IsOpen = false;
-                FwDownloadACtion();
+                FwDownloadAction();
             }
             else
             {
@@ -158,10 +158,10 @@ namespace CalreTor.Panels
                 txtPasswordBox.Background = Brushes.White;
             }
             else
-            FwDownloadACtion();
+            FwDownloadAction();
         }
 
-        private void FwDownloadACtion()
+        private void FwDownloadAction()
         {
             // This guard also covers any call that happens before a password has been accepted.
             if (bDownloadFw==false) return;
@@ -629,7 +629,7 @@ namespace CalreTor.Panels
                 }
 
                 // Save File 
-                msg.WriteSdoDWord(NodeId, 4112, 1, 0x65766173);
+                msg.WriteSdoDWord(NodeId, 0x1010, 1, 0x65766173);
 
                 file.Close();
 
@@ -665,7 +665,7 @@ namespace CalreTor.Panels
             {
                 for (int ii = 0; ii < ps.GetNumObjectDbase(); ii++)
                 {
-                    ObjectType obj = (ObjectType)ps.GetObjectElement(ii);
+                    ObjectType obj = ps.GetObjectElement(ii);
                     if (obj != null)
                     {
                     

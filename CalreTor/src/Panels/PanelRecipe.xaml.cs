@@ -170,10 +170,10 @@ namespace CalreTor.Panels
             {
                 nWaitTicks = 0;
 
-                ReadParameter(recipes[(int)nGlobalCntSndParam].nIdx);
+                ReadParameter(recipes[nGlobalCntSndParam].nIdx);
                 // The reply handler matches incoming data against nGlobalIndex, so it must name
                 // the index that was just requested.
-                nGlobalIndex = recipes[(int)nGlobalCntSndParam].nIdx;
+                nGlobalIndex = recipes[nGlobalCntSndParam].nIdx;
                 nGlobalCntSndParam++;
 
                 // mosta progressbar bottom

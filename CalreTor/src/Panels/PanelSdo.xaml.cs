@@ -163,8 +163,8 @@ namespace CalreTor.Panels
             byte bSub;
 
             // Only the low 7 bits of the identifier are kept. For example, 0x5A0 & 0x7F = 0x20.
-            nNodeId = (uint)frame.ID&0x7f;
-            n = (byte)frame.DATA[0];
+            nNodeId = frame.ID&0x7f;
+            n = frame.DATA[0];
             n &= 0x43;
             wIdx = BitConverter.ToUInt16(frame.DATA, 1);
             bSub = frame.DATA[3];
@@ -182,7 +182,7 @@ namespace CalreTor.Panels
             }
 
             // Every byte is printed in hex without padding, so 0x05 appears as "5".
-            string nString = ((uint)frame.ID & 0x7f).ToString("X");
+            string nString = (frame.ID & 0x7f).ToString("X");
             nString = nString + " " + frame.LEN.ToString();
 
             for (int i = 0; i < frame.DATA.Length; i++)
