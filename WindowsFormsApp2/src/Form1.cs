@@ -12,7 +12,7 @@ namespace WindowsFormsApp2
         // Constants definition
         private ushort Index = 0x2C00; // Index of the operative data
         private byte SubIndexControl = 3; // Sub-index of the Command register for writing a command
-        private byte SubIndexStatus = 36; // Sub-index of the Status register for reading a command
+        private byte SubIndexStatus = 0x24; // Sub-index of the Status register for reading a command
         private byte NodeId; // ID number of the slave
         private string SpecificMsg = "";
         private string GenericMsg = "Sending new command data...";
@@ -214,8 +214,7 @@ namespace WindowsFormsApp2
             // UI thread. Exceptions are caught here, not by the catches in taskRW.
             try
             {
-                byte[] ParametersRead = new byte[32];
-                ParametersRead = ReadParameter(NodeId, Index);
+                byte[] ParametersRead = ReadParameter(NodeId, Index);
                 UpdateUI(ParametersRead);
             }
             catch
@@ -603,7 +602,6 @@ namespace WindowsFormsApp2
                     // 2.
                     size = i + 2;
                     Pacchetto_Writing[size] = Convert.ToByte(Temp2[i]);
-                    Pacchetto_Writing[size] = Convert.ToByte(Temp2[i]);
                 }
                 Pacchetto_Writing[size + 1] = Convert.ToByte(' ');
                 Pacchetto_Writing[size + 2] = Convert.ToByte('W');
@@ -743,7 +741,7 @@ namespace WindowsFormsApp2
                 {
                     this.BeginInvoke(new Action(() =>
                     {
-                        listBox1.Items.Add(@msgCmd_Send);
+                        listBox1.Items.Add(msgCmd_Send);
                     }));
                 }
 
@@ -766,7 +764,7 @@ namespace WindowsFormsApp2
                 {
                     this.BeginInvoke(new Action(() =>
                     {
-                        listBox1.Items.Add(@msgCmd_Rec);
+                        listBox1.Items.Add(msgCmd_Rec);
                         listBox1.Items.Add("");
                         listBox1.SelectedIndex = listBox1.Items.Count - 1;
                         listBox1.SelectedIndex = -1;
@@ -837,7 +835,7 @@ namespace WindowsFormsApp2
                     // in after the shift, which is the standard MSB-first CRC step.
                     if((USWORD & 0x8000) == 0x8000)
                     {
-                        USWORD = (Int16)((Int16)(USWORD << 1) ^ (Int16)CRCARC);
+                        USWORD = (Int16)((Int16)(USWORD << 1) ^ CRCARC);
                     }
                     else
                     {
@@ -1276,12 +1274,12 @@ namespace WindowsFormsApp2
                 expertMode = true;
                 this.BeginInvoke(new Action(() =>
                 {
-                    cb_Enable.Enabled = false; ;
-                    cb_Move.Enabled = false; ;
-                    cb_Stop.Enabled = false; ;
-                    cb_Jog.Enabled = false; ;
-                    cb_Recipe.Enabled = false; ;
-                    cb_Mode.Enabled = false; ;
+                    cb_Enable.Enabled = false;
+                    cb_Move.Enabled = false;
+                    cb_Stop.Enabled = false;
+                    cb_Jog.Enabled = false;
+                    cb_Recipe.Enabled = false;
+                    cb_Mode.Enabled = false;
                     textBox9.Enabled = true;
                     textBox10.Enabled = true;
                     textBox11.Enabled = true;
@@ -1294,12 +1292,12 @@ namespace WindowsFormsApp2
                 expertMode = false;
                 this.BeginInvoke(new Action(() =>
                 {
-                    cb_Enable.Enabled = true; ;
-                    cb_Move.Enabled = true; ;
-                    cb_Stop.Enabled = true; ;
-                    cb_Jog.Enabled = true; ;
-                    cb_Recipe.Enabled = true; ;
-                    cb_Mode.Enabled = true; ;
+                    cb_Enable.Enabled = true;
+                    cb_Move.Enabled = true;
+                    cb_Stop.Enabled = true;
+                    cb_Jog.Enabled = true;
+                    cb_Recipe.Enabled = true;
+                    cb_Mode.Enabled = true;
                     textBox9.Enabled = false;
                     textBox10.Enabled = false;
                     textBox11.Enabled = false;
@@ -1510,7 +1508,7 @@ namespace WindowsFormsApp2
                 bool Jog;
                 if (cb_Mode.SelectedIndex == 0)
                 {
-                    UInt16 MODE = Convert.ToUInt16(100);
+                    UInt16 MODE = 100;
                     // The mode number is split across two control bytes. Its upper bits (MODE >>
                     // 2) go into pacchettoNew[0], which is sent as Byte3. Its two low bits go into
                     // bits 7-6 of pacchettoNew[1], which is sent as Byte2. Example: 100 gives 0x19
@@ -1531,7 +1529,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 1)
                 {
-                    UInt16 MODE = Convert.ToUInt16(101);
+                    UInt16 MODE = 101;
                     // 101 gives 101 >> 2 = 25 (0x19) and 101 & 3 = 1. Bits 7-6 become 0x40.
                     pacchettoNew[0] = (byte)(MODE >> 2);
 
@@ -1547,7 +1545,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 2)
                 {
-                    UInt16 MODE = Convert.ToUInt16(200);
+                    UInt16 MODE = 200;
                     // 200 gives 200 >> 2 = 50 (0x32) and low bits 0. 201 gives the same 0x32 with
                     // bits 7-6 = 0x40.
                     pacchettoNew[0] = (byte)(MODE >> 2);
@@ -1564,7 +1562,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 3)
                 {
-                    UInt16 MODE = Convert.ToUInt16(201);
+                    UInt16 MODE = 201;
                     pacchettoNew[0] = (byte)(MODE >> 2);
 
                     pacchetto13_7_6 = (byte)(MODE & 3);
@@ -1579,7 +1577,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 4)
                 {
-                    UInt16 MODE = Convert.ToUInt16(300);
+                    UInt16 MODE = 300;
                     // 300 gives 300 >> 2 = 75 (0x4B) with low bits 0.
                     pacchettoNew[0] = (byte)(MODE >> 2);
 
@@ -1595,7 +1593,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 5)
                 {
-                    UInt16 MODE = Convert.ToUInt16(900);
+                    UInt16 MODE = 900;
                     // 900 gives 900 >> 2 = 225 (0xE1) and low bits 0. 901 sets bits 7-6 to 0x40
                     // and 902 sets them to 0x80. All eight modes fit in 10 bits, so the byte cast
                     // of MODE >> 2 never truncates.
@@ -1613,7 +1611,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 6)
                 {
-                    UInt16 MODE = Convert.ToUInt16(901);
+                    UInt16 MODE = 901;
                     pacchettoNew[0] = (byte)(MODE >> 2);
 
                     pacchetto13_7_6 = (byte)(MODE & 3);
@@ -1628,7 +1626,7 @@ namespace WindowsFormsApp2
                 }
                 if (cb_Mode.SelectedIndex == 7)
                 {
-                    UInt16 MODE = Convert.ToUInt16(902);
+                    UInt16 MODE = 902;
                     pacchettoNew[0] = (byte)(MODE >> 2);
 
                     pacchetto13_7_6 = (byte)(MODE & 3);
