@@ -105,7 +105,7 @@ namespace CalreTor.Panels
             tBootloaderParameters.uiRunID = 0x30D;
             tBootloaderParameters.uiNodeID = NodeId;
             tBootloaderParameters.bUseID = true;
-            tBootloaderParameters.ulBootloaderStartAddress = 0x54000; ;
+            tBootloaderParameters.ulBootloaderStartAddress = 0x54000;
             tBootloaderParameters.ulBootloaderEndAddress = 0x557FE;
             tCode.ulStartAddress = 0x00000000;
             tCode.ulEndAddress = 0x000557FE;

@@ -580,7 +580,7 @@ namespace CalreTor.Panels
                 rcps[ii].VSw4Position = Convert.ToDouble(recipes[cnt++].Value);
                 rcps[ii].TollVSw1234 = Convert.ToDouble(recipes[cnt++].Value);
                 rcps[ii].DriveVelocity = Convert.ToDouble(recipes[cnt++].Value);
-                rcps[ii].GripForce = Convert.ToDouble(recipes[cnt++].Value); ;
+                rcps[ii].GripForce = Convert.ToDouble(recipes[cnt++].Value);
             }
 
             Recipe.HomePosition = Convert.ToDouble(recipes[cnt++].Value);
