@@ -206,6 +206,14 @@ namespace Gripper.Tests
             Assert.Equal("CLOSE", Find<TextBox>("tb_SerialStatus").Text);
             WaitFor(() => false, 2000);
             Assert.Equal(Color.Green, Led("RCP_RDY"));
+
+            // A second opening sets the gripper up again from text mode, and a read gets its reply.
+            Click("btn_Clear");
+            Assert.True(WaitFor(() => Log().Length == 0));
+            Open();
+            Click("btn_ReadParams");
+            Assert.True(WaitFor(() => Log().Any(line => line.StartsWith("Msg Rcv -> 20 2B 0D 00 00 20 2C 00 24 00 00 00 08 80"))));
+            Assert.Equal(Color.Green, Led("RCP_RDY"));
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 // Stand-in for the gripper at the far end of WindowsFormsApp2's serial line (not its firmware):
 // it reads the line on stdin and answers on stdout, so socat can put it on a pty. It speaks the
 // frames that Form1 sends and keeps the control and status registers of index 0x2C00; no motion
-// or part is simulated. Argument: the node id, 32 by default.
+// or part is simulated. The wake-up byte that Form1 sends on every opening puts it back into text
+// mode with CRC off. Argument: the node id, 32 by default.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace GripperStub
@@ -52,7 +54,16 @@ namespace GripperStub
                     continue;
                 }
 
-                byte[] header = ReadBytes(input, 13);
+                // The wake-up byte where a frame would begin: the port is opened again, so back to
+                // text commands with CRC off (a node id of 0x0D starts every frame and cannot tell).
+                int first = input.ReadByte();
+                if (first == 0x0D && nodeId != 0x0D)
+                {
+                    binaryMode = crcOn = false;
+                    continue;
+                }
+                byte[] rest = first < 0 ? null : ReadBytes(input, 12);
+                byte[] header = rest == null ? null : new[] { (byte)first }.Concat(rest).ToArray();
                 byte[] data = header == null ? null : ReadBytes(input, header[11] << 8 | header[12]);
                 byte[] crc = data == null || !crcOn ? null : ReadBytes(input, 2);
                 if (data == null || (crcOn && crc == null) || ReadBytes(input, 4) == null)
